@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DataPrivacyViewController : ViewController
+{
+    public void OnPrivacyPolicyAreaTouch()
+    {
+        Application.OpenURL("https://www.vendor.example/privacy-policy/");
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class HelpViewController : ViewController
+{
+    void Awake()
+    {
+        LayoutManager.SetActiveNavigationBarItem(ViewManager.ViewType.Help);
+        LayoutManager.SetNumPages(1);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IHoverable {
+    void OnHoverEnter();
+    void OnHoverExit();
+}
