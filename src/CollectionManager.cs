@@ -77,7 +77,7 @@ public class CollectionManager : Singleton<CollectionManager>
 		{
 		case CollectionViewController.SubCategory.UpdateOnly:
 			return updateItemIDs.Count;
-		case CollectionViewController.SubCategory.CollectionOnly:
+		case CollectionViewController.SubCategory.MyCollections:
 			return collectionItemIds.Count;
 		}
 
@@ -100,7 +100,7 @@ public class CollectionManager : Singleton<CollectionManager>
 		{
 			LayoutManager.SetBrowserItemIDs(updateItemIDs.ToArray());
 		}
-		else if (subCaetory == CollectionViewController.SubCategory.CollectionOnly)
+		else if (subCaetory == CollectionViewController.SubCategory.MyCollections)
 		{
 			LayoutManager.SetBrowserItemIDs(collectionItemIds.ToArray());
 		}
@@ -128,7 +128,7 @@ public class CollectionManager : Singleton<CollectionManager>
 	{
 		if (Singleton<CollectionManager>.instance)
 		{
-			if (subCaetory == CollectionViewController.SubCategory.CollectionOnly)
+			if (subCaetory == CollectionViewController.SubCategory.MyCollections)
 			{
 				return Singleton<CollectionManager>.instance.collectionItemIds.Count == 0;
 			}
@@ -195,7 +195,7 @@ public class CollectionManager : Singleton<CollectionManager>
 				
 				if (BrowserItemManager.GetBrowserItemByID(newBrowserItemIDs[i]) == null)
 				{
-					DownloadManager.RequestData("http://library.contentstore.example/browserItem/" + newBrowserItemIDs[i]);
+					DownloadManager.RequestData("http://library.example/browserItem/" + newBrowserItemIDs[i]);
 				}
 			}
 		}

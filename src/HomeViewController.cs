@@ -8,6 +8,7 @@ public class HomeViewController : ViewController, IHoverable
 {
     public enum SubCategory
     {
+        None = -1,
         Everything,
         Interactive,
         NonInteractive

@@ -1,6 +1,5 @@
 using System;
 using ImaginationOverflow.UniversalDeepLinking;
-using NativeFileBrowser;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -11,7 +10,6 @@ using System.Diagnostics;
 using Process = System.Diagnostics.Process;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Events;
-using SimpleJSON;
 
 public class LayoutManager : Singleton<LayoutManager>
 {
@@ -89,12 +87,12 @@ public class LayoutManager : Singleton<LayoutManager>
         
         SetActiveNavigationBarItem(ViewManager.ViewType.Invalid);
 
-        DeviceManager.OnMireVioConnectionStatusChanged += MireVioConnectionChanged;
+        DeviceManager.OnLookingGlassConnectionStatusChanged += MireVioConnectionChanged;
     }
 
     void OnDestroy()
     {
-        DeviceManager.OnMireVioConnectionStatusChanged -= MireVioConnectionChanged;
+        DeviceManager.OnLookingGlassConnectionStatusChanged -= MireVioConnectionChanged;
     }
 
     void Update()
@@ -1221,7 +1219,7 @@ public class LayoutManager : Singleton<LayoutManager>
                 browserItem = BrowserItemManager.GetBrowserItemByID(browserItemIDs[i]);
             }
 
-            if (browserItem != null && subCategory != HomeViewController.SubCategory.All)
+            if (browserItem != null && subCategory != HomeViewController.SubCategory.Everything)
             {
                 visible = subCategory == HomeViewController.SubCategory.Interactive && browserItem.contentType == "program"
                        || subCategory == HomeViewController.SubCategory.NonInteractive && (browserItem.contentType == "video" || browserItem.contentType == "image");

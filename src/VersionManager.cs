@@ -371,7 +371,7 @@ public class VersionManager : Singleton<VersionManager>
     {
         string flName = Path.GetFileNameWithoutExtension(filePath);
         string result = flName;
-        for (int i = result.IndexOf('.'); i != -1 && i != 1 && i + 1 < result.Length; result = result.Substring(i + 1), i = result.IndexOf('.'))
+        for (int i = result.IndexOf('.'); i != -1 && i != 1 && i + 1 < result.Length; result = result.Substring(i - 1), i = result.IndexOf('.'))
         {
 
         }

@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InfoViewController : ViewController
+{
+    public static string BrowserItemID;
+
+    public Text titleText;
+    public Text taglineText;
+    public Text descriptionText;
+    public Button actionButton;
+    public Button copyLinkButton;
+    public Button[] shareButtons = new Button[0];
+
+    private string id;
+
+    public static string GetShortCutPath(BrowserItem browserItem)
+    {
+        if (browserItem == null)
+        {
+            return string.Empty;
+        }
+
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), browserItem.displayName + ".lnk");
+    }
+
+    void Awake()
+    {
+        id = BrowserItemID;
+        BrowserItem browserItem = BrowserItemManager.GetBrowserItemByID(id);
+        if (string.IsNullOrEmpty(id) || browserItem == null)
+        {
+            return;
+        }
+
+        LayoutManager.ContentViewBeginTimes[id] = Time.time;
+
+        if (titleText != null)
+        {
+            titleText.text = browserItem.displayName;
+        }
+        if (taglineText != null)
+        {
+            taglineText.text = browserItem.tagline;
+        }
+        if (descriptionText != null)
+        {
+            descriptionText.text = browserItem.description;
+        }
+
+        if (actionButton != null)
+        {
+            bool isProgram = browserItem.contentType == "program";
+            actionButton.onClick.AddListener(() =>
+            {
+                if (isProgram)
+                {
+                    LayoutManager.instance.OnInteractiveAction(id);
+                }
+                else
+                {
+                    LayoutManager.instance.OnStaticAction(id);
+                }
+            });
+        }
+
+        string shareableLink = browserItem.shareableLink;
+        string comment = browserItem.displayName;
+        if (copyLinkButton != null)
+        {
+            copyLinkButton.onClick.AddListener(() => { ShareManager.ShareClipboard(shareableLink); });
+        }
+
+        for (int i = 0; i < shareButtons.Length; i++)
+        {
+            ShareManager.SocialMediaType socialMediaType = (ShareManager.SocialMediaType)i;
+            if (shareButtons[i] != null)
+            {
+                shareButtons[i].onClick.AddListener(() => { ShareManager.Share(socialMediaType, shareableLink, comment); });
+                shareButtons[i].onClick.AddListener(() => { LayoutManager.ShareID = id; AnalyticsManager.LogEvent(AnalyticsManager.AnalyticEvent.ContentShared); LayoutManager.ShareID = null; });
+            }
+        }
+    }
+
+    void OnDestroy()
+    {
+        float beginTime;
+        if (string.IsNullOrEmpty(id) || !LayoutManager.ContentViewBeginTimes.TryGetValue(id, out beginTime))
+        {
+            return;
+        }
+
+        LayoutManager.ActiveID = id;
+        LayoutManager.ActiveDuration = Time.time - beginTime;
+        AnalyticsManager.LogEvent(AnalyticsManager.AnalyticEvent.ContentViewed);
+        LayoutManager.ActiveID = null;
+        LayoutManager.ContentViewBeginTimes.Remove(id);
+
+        if (LayoutManager.KillAppOnInfoClose)
+        {
+            LayoutManager.KillProcessById(id);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class NavigationBarItem : MonoBehaviour
+{
+    public void SetColor(bool active)
+    {
+        Color color = active ? LayoutManager.HighlightColor : Color.white;
+        foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
+        {
+            if (graphic is Text || graphic is Image)
+            {
+                graphic.color = color;
+            }
+        }
+    }
+}

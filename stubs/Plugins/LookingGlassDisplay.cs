@@ -1,0 +1,42 @@
+// Stand-in for the Looking Glass display (the holographic screen and its renderer, not here):
+// records what LGRendererManager shows and prints each change.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace HoloPlay
+{
+    public static class Display
+    {
+        public static string Current { get; private set; }   // the path shown; null = the screen saver
+        public static bool Hidden { get; private set; }
+        public static readonly List<string> Preloaded = new List<string>();
+        public static readonly List<string> History = new List<string>();   // every line printed
+
+        // path null or empty: the screen saver
+        public static void Show(string path)
+        {
+            if (string.IsNullOrEmpty(path)) path = null;
+            if (path == Current && History.Count > 0) return;
+            Current = path;
+            Print(path == null ? "screen saver" : "showing " + path);
+        }
+
+        public static void Preload(string path)
+        {
+            if (!Preloaded.Contains(path)) Preloaded.Add(path);
+        }
+
+        public static void SetHidden(bool hidden)
+        {
+            if (hidden == Hidden) return;
+            Hidden = hidden;
+            Print(hidden ? "hidden" : "shown");
+        }
+
+        static void Print(string what)
+        {
+            History.Add(what);
+            Debug.Log("[LookingGlass] " + what);
+        }
+    }
+}

@@ -1,0 +1,236 @@
+// Stand-in for Unity's UnityEngine.Networking.UnityWebRequest (the engine is not here): handed on to HttpClient,
+// cookies off (the code sets the Cookie header itself), through the proxy named by LIBRARY_PROXY when it is set.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest : IDisposable
+    {
+        static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
+
+        readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
+        byte[] body;
+        string contentType;
+        CancellationTokenSource cancel;
+        Dictionary<string, string> responseHeaders;
+        long contentLength = -1;
+        long received;
+        volatile bool done, aborted;
+        volatile bool networkError, httpError;
+        volatile string errorText;
+
+        public string url { get; set; }
+        public string method { get; set; }
+        public DownloadHandler downloadHandler { get; set; }
+        public int timeout { get; set; }
+        public long responseCode { get; private set; } = -1;
+
+        public bool isDone { get { return done; } }
+        public bool isNetworkError { get { return networkError; } }
+        public bool isHttpError { get { return httpError; } }
+        public string error { get { return errorText; } }
+        public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref received); } }
+
+        public float downloadProgress
+        {
+            get
+            {
+                if (done)
+                    return 1f;
+                long length = Interlocked.Read(ref contentLength);
+                return length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / length) : 0f;
+            }
+        }
+
+        public UnityWebRequest() { }
+
+        public UnityWebRequest(string url, string method)
+        {
+            this.url = url;
+            this.method = method;
+        }
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
+        }
+
+        public static UnityWebRequest Delete(string uri)
+        {
+            return new UnityWebRequest(uri, "DELETE");
+        }
+
+        public static UnityWebRequest Head(string uri)
+        {
+            return new UnityWebRequest(uri, "HEAD");
+        }
+
+        // As in Unity, the string is URL-encoded and sent as a form body.
+        public static UnityWebRequest Post(string uri, string postData)
+        {
+            UnityWebRequest request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer() };
+            if (!string.IsNullOrEmpty(postData))
+                request.body = Encoding.UTF8.GetBytes(WWW.EscapeURL(postData));
+            request.contentType = "application/x-www-form-urlencoded";
+            return request;
+        }
+
+        public static UnityWebRequest Post(string uri, WWWForm formData)
+        {
+            UnityWebRequest request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer() };
+            request.body = formData.data;
+            request.contentType = formData.headers["Content-Type"];
+            return request;
+        }
+
+        public void SetRequestHeader(string name, string value)
+        {
+            requestHeaders[name] = value;
+        }
+
+        public string GetResponseHeader(string name)
+        {
+            Dictionary<string, string> headers = responseHeaders;
+            string value;
+            return headers != null && headers.TryGetValue(name, out value) ? value : null;
+        }
+
+        public Dictionary<string, string> GetResponseHeaders()
+        {
+            Dictionary<string, string> headers = responseHeaders;
+            return headers == null ? null : new Dictionary<string, string>(headers, StringComparer.OrdinalIgnoreCase);
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation(this);
+            if (cancel != null || done)
+                return operation;
+            cancel = new CancellationTokenSource();
+            if (timeout > 0)
+                cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            HttpClient client = GetClient();
+            Task.Run(() => Run(client, cancel.Token));
+            return operation;
+        }
+
+        public void Abort()
+        {
+            if (done)
+                return;
+            aborted = true;
+            if (cancel != null)
+                cancel.Cancel();
+            else
+                Finish("Request aborted");
+        }
+
+        public void Dispose()
+        {
+            Abort();
+            if (downloadHandler != null)
+                downloadHandler.Dispose();
+        }
+
+        // The setting is read when a request is sent.
+        static HttpClient GetClient()
+        {
+            string proxy = Environment.GetEnvironmentVariable("LIBRARY_PROXY") ?? "";
+            lock (clients)
+            {
+                HttpClient client;
+                if (!clients.TryGetValue(proxy, out client))
+                {
+                    HttpClientHandler handler = new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true, UseProxy = proxy != "" };
+                    if (proxy != "")
+                        handler.Proxy = new WebProxy(proxy);
+                    client = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
+                    clients[proxy] = client;
+                }
+                return client;
+            }
+        }
+
+        async Task Run(HttpClient client, CancellationToken token)
+        {
+            DownloadHandler handler = downloadHandler;
+            string reason = null;
+            try
+            {
+                HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method ?? "GET"), url);
+                if (body != null)
+                {
+                    message.Content = new ByteArrayContent(body);
+                    if (contentType != null)
+                        message.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+                }
+                foreach (KeyValuePair<string, string> header in requestHeaders)
+                {
+                    if (message.Content != null && header.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
+                    {
+                        message.Content.Headers.Remove(header.Key);
+                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                    else
+                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+
+                using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, token))
+                {
+                    Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers.Concat(response.Content.Headers))
+                        headers[header.Key] = string.Join(", ", header.Value);
+                    responseHeaders = headers;
+                    responseCode = (long)response.StatusCode;
+                    reason = response.ReasonPhrase;
+                    Interlocked.Exchange(ref contentLength, response.Content.Headers.ContentLength ?? -1);
+
+                    if (handler != null)
+                    {
+                        handler.Begin();
+                        using (System.IO.Stream stream = await response.Content.ReadAsStreamAsync(token))
+                        {
+                            byte[] buffer = new byte[81920];
+                            int count;
+                            while ((count = await stream.ReadAsync(buffer, 0, buffer.Length, token)) > 0)
+                            {
+                                handler.ReceiveData(buffer, count);
+                                Interlocked.Add(ref received, count);
+                            }
+                        }
+                    }
+                }
+                if (aborted)
+                    throw new OperationCanceledException();
+                handler?.Complete();
+                if (responseCode >= 400)
+                {
+                    httpError = true;
+                    errorText = "HTTP/1.1 " + responseCode + " " + reason;
+                }
+                done = true;
+            }
+            catch (Exception e)
+            {
+                handler?.Abort();
+                Finish(aborted ? "Request aborted" : e is OperationCanceledException ? "Request timeout" : "Cannot connect to destination host");
+            }
+        }
+
+        void Finish(string message)
+        {
+            if (responseCode == -1)
+                responseCode = 0;
+            networkError = true;
+            errorText = message;
+            done = true;
+        }
+    }
+}
