@@ -61,6 +61,8 @@ public static class Lib
         Environment.SetEnvironmentVariable("LIBRARY_PROXY", server != null ? server.Url : "http://127.0.0.1:" + FreePort());
         foreach (string name in new[] { "isConnected", "isProWorkstation" })
             typeof(DeviceManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        foreach (string name in new[] { "lastUpdateIndex", "lastReminderIndex" })
+            typeof(MessageManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
         HomeViewController.BannerIDs = new string[0];
         Player.RegisterScene("Main", Scenes.BuildMain);
         Player.Start("Main", args);
