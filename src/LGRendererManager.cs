@@ -117,9 +117,17 @@ public class LGRendererManager : Singleton<LGRendererManager>
         }
 
         // only previews download by themselves (a banner image does not): fetch what is missing
-        if (!File.Exists(path) && !DownloadManager.IsDownloading(item.itemFile))
+        if (!File.Exists(path) && !DownloadManager.IsDownloading(item.itemFile) && !item.Download())
         {
-            item.Download();
+            // not online yet (reachability unverified): fetch it once the internet is there
+            DeviceManager.InternetConnectionStatusChanged retry = null;
+            retry = (connected) =>
+            {
+                if (!connected) return;
+                DeviceManager.OnInternetConnectionStatusChanged -= retry;
+                if (!File.Exists(path) && !DownloadManager.IsDownloading(item.itemFile)) item.Download();
+            };
+            DeviceManager.OnInternetConnectionStatusChanged += retry;
         }
 
         return image;

@@ -61,9 +61,10 @@ public static class Scenes
 
         new GameObject("AnalyticsManager").AddComponent<AnalyticsManager>();
         new GameObject("AccountsManager").AddComponent<AccountsManager>();
+        // before CollectionManager: the collection's items start their preview downloads, which ask DeviceManager
+        new GameObject("DeviceManager").AddComponent<DeviceManager>();
         new GameObject("CollectionManager").AddComponent<CollectionManager>();
         new GameObject("CacheManager").AddComponent<CacheManager>();
-        new GameObject("DeviceManager").AddComponent<DeviceManager>();
         new GameObject("VersionManager").AddComponent<VersionManager>().appVersionString = "0.7.0";
         new GameObject("LGRendererManager").AddComponent<LGRendererManager>();
         new GameObject("DownloadManager").AddComponent<DownloadManager>();

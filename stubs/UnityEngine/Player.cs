@@ -270,6 +270,8 @@ namespace UnityEngine
                 }
             }
             catch (Exception e) { Debug.LogException(e); }
+            // Unity handles input inside a frame: what it destroyed is gone before the next frame runs
+            if (!inFrame) World.ProcessDestroys();
         }
 
         // The path, quoted if it holds spaces, and what follows it.
