@@ -166,8 +166,9 @@ public class DownloadManager : Singleton<DownloadManager>
                 {
                     HomeViewController.BannerIDs = ids;
                 }
-                else
+                else if (ViewManager.ContainsView(url.Contains("/search/") ? ViewManager.ViewType.Search : ViewManager.ViewType.Home))
                 {
+                    // a late answer of a view that is gone does not replace the shown view's list
                     LayoutManager.SetBrowserItemIDs(GetPagedIDs(url, ids));
                     if (!string.IsNullOrEmpty(browserItemList.next) && Regex.IsMatch(url, @"[?&]page=\d+"))
                     {

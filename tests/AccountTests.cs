@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+using Status = AccountsManager.Status;
+using Sub = CollectionViewController.SubCategory;
+
+[Collection("Library")]
+public class AccountTests : IDisposable
+{
+    readonly ServerFixture server;
+    readonly List<Status> answers = new List<Status>();
+    readonly AccountsManager.ServerResponded record;
+
+    public AccountTests(ServerFixture server)
+    {
+        this.server = server;
+        record = s => answers.Add(s);
+        AccountsManager.OnServerResponded += record;
+    }
+
+    public void Dispose() { AccountsManager.OnServerResponded -= record; }
+
+    // Calls, then steps until the server's answers came; the first is the call's.
+    Status Ask(Action call, int count = 1)
+    {
+        answers.Clear();
+        call();
+        Lib.Until(() => answers.Count >= count);
+        return answers[0];
+    }
+
+    static string NewName() { return "u" + Guid.NewGuid().ToString("N").Substring(0, 10); }
+
+    // Logs in (its answer and the collection's), then waits for the profile.
+    void LogIn(string user, string password)
+    {
+        Assert.Equal(Status.success, Ask(() => AccountsManager.LogIn(user, password), 2));
+        Lib.Until(() => AccountsManager.ActiveProfile != null && AccountsManager.ActiveProfile.email == user + "@mail.example");
+    }
+
+    void SignUp(string user)
+    {
+        Assert.Equal(Status.success, Ask(() => AccountsManager.SignUp(user + "@mail.example", user, "secret1", "")));
+    }
+
+    [Fact]
+    public void SignUpLogInProfilePictureLogInAgainAtStartAndLogOut()
+    {
+        string data = Lib.Start(server), user = NewName();
+        Player.Step(10);
+        SignUp(user);
+        Assert.Equal(Status.duplicate_username, Ask(() => AccountsManager.SignUp("x@mail.example", user, "secret1", "")));
+        Assert.Equal(Status.invalid_credentials, Ask(() => AccountsManager.LogIn(user, "wrong")));
+        Assert.False(AccountsManager.IsLoggedIn());
+        LogIn(user, "secret1");
+        Assert.Equal(user, AccountsManager.GetUsername());
+
+        string pic = Path.Combine(data, "me.png");
+        File.WriteAllBytes(pic, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg=="));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile("Me Myself", null, pic, "hi")));
+        Lib.Until(() => AccountsManager.ProfilePicTexture != null && AccountsManager.ProfilePicTexture.width == 3);
+        Assert.Equal("Me Myself", AccountsManager.ActiveProfile.display_name);
+        Assert.True(File.Exists(AccountsManager.GetProfilePicPath()));
+
+        // a restart on the same data logs in again with the saved account: the new session (sessionid cookie) is accepted
+        answers.Clear();
+        Lib.Start(server, data);
+        Assert.True(AccountsManager.IsLoggedIn());
+        Lib.Until(() => answers.Count >= 2);
+        Assert.Equal(Status.success, answers[0]);
+        Assert.Equal(Status.wrong_old_password, Ask(() => AccountsManager.ChangePassword("nope", "secret2")));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.ChangePassword("secret1", "secret2")));
+        Assert.Equal(Status.success, Ask(AccountsManager.LogOut));
+        Assert.False(AccountsManager.IsLoggedIn());
+        Lib.Start(server, data);
+        Assert.False(AccountsManager.IsLoggedIn());
+        LogIn(user, "secret2");
+    }
+
+    [Fact]
+    public void ResetPasswordVerificationAndDeleteAccount()
+    {
+        Lib.Start(server);
+        Player.Step(10);
+        string user = NewName();
+        SignUp(user);
+        Assert.Equal(Status.success, Ask(() => AccountsManager.ResetPassword(user + "@mail.example")));
+        Assert.Equal(Status.invalid_email, Ask(() => AccountsManager.ResetPassword("nobody@mail.example")));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.CheckVerification(user)));
+        Assert.Equal(Status.username_not_found, Ask(() => AccountsManager.CheckVerification(NewName())));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.ResendVerification(user)));
+        LogIn(user, "secret1");
+        Assert.Equal(Status.success, Ask(AccountsManager.DeleteAccount));
+        Assert.False(AccountsManager.IsLoggedIn());
+        Assert.Equal(Status.invalid_credentials, Ask(() => AccountsManager.LogIn(user, "secret1")));
+    }
+
+    [Fact]
+    public void TheCollectionBookmarkedWhileLoggedInComesBackOnAnotherDataFolder()
+    {
+        Lib.StartHome(server);
+        string user = NewName();
+        SignUp(user);
+        LogIn(user, "secret1");
+        Assert.Equal(Status.success, Ask(() => Lib.Do("click Card(Clone)/BookmarkButton")));
+
+        Lib.StartHome(server);
+        Assert.False(CollectionManager.HasBrowserItem("1"));
+        LogIn(user, "secret1");
+        Lib.Until(() => CollectionManager.HasBrowserItem("1"));
+        Lib.Do("click Header/CollectionButton");
+        Lib.Until(() => Lib.Screen().Contains("Collection(Clone)") && Lib.Screen().Contains("Orbit Garden"));
+    }
+
+    // Add, remove, top and blocked items, and their order, kept across a restart.
+    [Fact]
+    public void CollectionManagerKeepsItsItemsInOrderAcrossARestart()
+    {
+        string data = Lib.Start(server);
+        Lib.UntilShown("Card(Clone)");
+        CollectionManager.AddBrowserItems(new[] { "2", "3", "2", "" });
+        Assert.Equal(2, CollectionManager.GetCollectionLength(Sub.MyCollections));
+        CollectionManager.AddBrowserItems("4");
+        CollectionManager.TopCollectionItem("4");
+        CollectionManager.RemoveBrowserItem("3");
+        CollectionManager.AddBlockedItems(new[] { "5", "6" });
+        CollectionManager.RemoveBlockedItem("5");
+        Assert.False(CollectionManager.HasBlockedItem("5"));
+        Assert.False(CollectionManager.HasBrowserItem("3"));
+        Lib.Do("quit");
+
+        Lib.StartHome(server, data);
+        Assert.True(CollectionManager.HasBlockedItem("6"));
+        Assert.Equal(3, CollectionManager.GetCollectionLength(Sub.MyCollections));
+        Lib.Do("click Header/CollectionButton");
+        Lib.Until(() => Lib.Screen().Contains("Collection(Clone)") && Lib.Screen().Contains("Skull Scan") && !Lib.Screen().Contains("Orbit Garden"));
+        string screen = Lib.Screen();
+        int skull = screen.IndexOf("Skull Scan"), hand = screen.IndexOf("Hand Sculpt"), cube = screen.IndexOf("Cube Stack");
+        Assert.True(skull >= 0 && skull < hand && hand < cube, screen);
+    }
+}
