@@ -32,11 +32,6 @@ public class BrowserItem
 
     public DownloadableItem GetDownloadableItemByPlatformType(string platformType)
     {
-        if (downloadableItems == null)
-        {
-            return null;
-        }
-
         for (int i = 0; i < downloadableItems.Length; i++)
         {
             if (downloadableItems[i] != null && downloadableItems[i].platformType == platformType)
@@ -75,7 +70,7 @@ public class BrowserItem
 
     public List<string> GetToolTypes()
     {
-        return new List<string>(tool_types ?? new string[0]);
+        return new List<string>(tool_types);
     }
 
     // ===========================================================

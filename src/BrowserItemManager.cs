@@ -22,11 +22,6 @@ public class BrowserItemManager : Singleton<BrowserItemManager>
 
     private void internalAddBrowserItems(BrowserItem[] newBrowserItems, bool overwrite)
     {
-        if (newBrowserItems == null)
-        {
-            return;
-        }
-
         for (int i = 0; i < newBrowserItems.Length; i++)
         {
             BrowserItem browserItem = newBrowserItems[i];
@@ -51,11 +46,6 @@ public class BrowserItemManager : Singleton<BrowserItemManager>
 
     private void InitializeBinaries(BrowserItem browserItem)
     {
-        if (browserItem.downloadableItems == null)
-        {
-            browserItem.downloadableItems = new DownloadableItem[0];
-        }
-
         string browserItemDirectory = Path.Combine(DownloadManager.GetDataDirectoryPath(), "Apps", browserItem.id);
         for (int i = 0; i < browserItem.downloadableItems.Length; i++)
         {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-public class CardBridge : MonoBehaviour, IHoverable, IPointerEnterHandler, IPointerExitHandler
+public class CardBridge : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
     public enum ActionState
     {
@@ -117,7 +117,7 @@ public class CardBridge : MonoBehaviour, IHoverable, IPointerEnterHandler, IPoin
 
     void OnPreview2DUpdated()
     {
-        if (preview2DImage != null && preview2D != null && preview2D.texture != null)
+        if (preview2DImage != null && preview2D != null)
         {
             preview2DImage.texture = preview2D.texture;
         }
@@ -150,11 +150,6 @@ public class CardBridge : MonoBehaviour, IHoverable, IPointerEnterHandler, IPoin
         onHoverStateChanged.RemoveAllListeners();
     }
 
-    public void OnHoverEnter()
-    {
-        onHoverStateChanged.Invoke(true);
-    }
-
     public void OnHoverExit()
     {
         onHoverStateChanged.Invoke(false);
@@ -162,7 +157,7 @@ public class CardBridge : MonoBehaviour, IHoverable, IPointerEnterHandler, IPoin
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        OnHoverEnter();
+        onHoverStateChanged.Invoke(true);
     }
 
     public void OnPointerExit(PointerEventData eventData)

@@ -8,13 +8,7 @@ public class CollectionAndUpdateDisplay : MonoBehaviour
 
     public void Refresh()
     {
-        if (collectionCountText != null)
-        {
-            collectionCountText.text = CollectionManager.GetCollectionLength(CollectionViewController.SubCategory.MyCollections).ToString();
-        }
-        if (updateCountText != null)
-        {
-            updateCountText.text = CollectionManager.GetCollectionLength(CollectionViewController.SubCategory.UpdateOnly).ToString();
-        }
+        collectionCountText.text = CollectionManager.GetCollectionLength(CollectionViewController.SubCategory.MyCollections).ToString();
+        updateCountText.text = CollectionManager.GetCollectionLength(CollectionViewController.SubCategory.UpdateOnly).ToString();
     }
 }

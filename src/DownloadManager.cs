@@ -54,14 +54,6 @@ public class DownloadManager : Singleton<DownloadManager>
         public bool cancelled;
     }
     // ********************************************************************************
-    // 
-    // ********************************************************************************
-    void Awake()
-    {
-        GetKeptAnswers();
-        LoadVerified();
-    }
-    // ********************************************************************************
     // Folders
     // ********************************************************************************
     public static string GetDataDirectoryPath()
@@ -136,7 +128,7 @@ public class DownloadManager : Singleton<DownloadManager>
             if (url.Contains("/browserItem/"))
             {
                 BrowserItem browserItem = JsonUtility.FromJson<BrowserItem>(text);
-                if (browserItem == null || string.IsNullOrEmpty(browserItem.id))
+                if (string.IsNullOrEmpty(browserItem.id))
                 {
                     return false;
                 }
@@ -146,7 +138,7 @@ public class DownloadManager : Singleton<DownloadManager>
             {
                 VersionAnswer versionAnswer = JsonUtility.FromJson<VersionAnswer>(text);
                 VersionManager.LatestVersion = versionAnswer.version;
-                VersionManager.LatestDownloadItem = VersionManager.GetPrimaryDownableItem(versionAnswer.downloadableItems ?? new DownloadableItem[0]);
+                VersionManager.LatestDownloadItem = VersionManager.GetPrimaryDownableItem(versionAnswer.downloadableItems);
             }
             else
             {
@@ -158,7 +150,7 @@ public class DownloadManager : Singleton<DownloadManager>
                 }
 
                 BrowserItemList browserItemList = JsonUtility.FromJson<BrowserItemList>(text);
-                BrowserItem[] results = browserItemList.results ?? new BrowserItem[0];
+                BrowserItem[] results = browserItemList.results;
                 BrowserItemManager.AddBrowserItems(results, false);
 
                 string[] ids = results.Where(item => item != null && !string.IsNullOrEmpty(item.id)).Select(item => item.id).ToArray();
@@ -208,10 +200,7 @@ public class DownloadManager : Singleton<DownloadManager>
             if (keptAnswer != null)
             {
                 BrowserItemIDList browserItemIDList = JsonUtility.FromJson<BrowserItemIDList>(keptAnswer);
-                if (browserItemIDList.results != null)
-                {
-                    pagedIDs.AddRange(browserItemIDList.results.Where(item => item != null && !string.IsNullOrEmpty(item.id) && !pagedIDs.Contains(item.id)).Select(item => item.id));
-                }
+                pagedIDs.AddRange(browserItemIDList.results.Where(item => item != null && !string.IsNullOrEmpty(item.id) && !pagedIDs.Contains(item.id)).Select(item => item.id));
             }
         }
         pagedIDs.AddRange(ids.Where(id => !pagedIDs.Contains(id)));
@@ -244,7 +233,7 @@ public class DownloadManager : Singleton<DownloadManager>
             {
             }
 
-            if (keptAnswers == null || keptAnswers.urls == null || keptAnswers.answers == null || keptAnswers.urls.Count != keptAnswers.answers.Count)
+            if (keptAnswers == null || keptAnswers.urls.Count != keptAnswers.answers.Count)
             {
                 keptAnswers = new KeptAnswers();
             }
@@ -289,7 +278,7 @@ public class DownloadManager : Singleton<DownloadManager>
     // useCache: false fetches the file from the server (nothing asks for a cached copy)
     public static void DownloadFile(string url, DownloadData data, DownloadableItem.Downloaded onDownloaded, bool isBinary, bool useCache)
     {
-        if (!instance || string.IsNullOrEmpty(url) || data == null)
+        if (!instance || string.IsNullOrEmpty(url))
         {
             return;
         }
@@ -387,17 +376,7 @@ public class DownloadManager : Singleton<DownloadManager>
         instance.fileDownloads.Remove(url);
         download.cancelled = true;
         download.data.progress = 0.0f;
-        if (download.request != null)
-        {
-            try
-            {
-                download.request.Abort();
-            }
-            catch (Exception)
-            {
-            }
-        }
-        DeleteFile(download.tempPath);
+        download.request.Abort();
 
         return true;
     }
@@ -420,7 +399,7 @@ public class DownloadManager : Singleton<DownloadManager>
     // ********************************************************************************
     public static void VerificationCheck(string url, DownloadData data, DownloadableItem.Downloaded onDownloaded)
     {
-        if (instance && !string.IsNullOrEmpty(url) && data != null)
+        if (instance)
         {
             instance.StartCoroutine(instance.DoVerificationCheck(url, data, onDownloaded));
         }
@@ -478,7 +457,7 @@ public class DownloadManager : Singleton<DownloadManager>
         {
         }
 
-        if (verified == null || verified.l == null)
+        if (verified == null)
         {
             verified = new ListWrapper();
         }

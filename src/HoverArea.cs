@@ -5,19 +5,11 @@ public class HoverArea : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 {
     public void OnPointerEnter(PointerEventData eventData)
     {
-        IHoverable hoverable = GetComponentInParent<IHoverable>();
-        if (hoverable != null)
-        {
-            hoverable.OnHoverEnter();
-        }
+        GetComponentInParent<IHoverable>().OnHoverEnter();
     }
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        IHoverable hoverable = GetComponentInParent<IHoverable>();
-        if (hoverable != null)
-        {
-            hoverable.OnHoverExit();
-        }
+        GetComponentInParent<IHoverable>().OnHoverExit();
     }
 }

@@ -30,7 +30,7 @@ public class InfoViewController : ViewController
     {
         id = BrowserItemID;
         BrowserItem browserItem = BrowserItemManager.GetBrowserItemByID(id);
-        if (string.IsNullOrEmpty(id) || browserItem == null)
+        if (browserItem == null)
         {
             return;
         }

@@ -96,7 +96,7 @@ public class LGRendererManager : Singleton<LGRendererManager>
 
     public static LGTexture2D GetImage(DownloadableItem item)
     {
-        string path = item != null ? item.GetPath(false) : null;
+        string path = item.GetPath(false);
         if (string.IsNullOrEmpty(path))
         {
             return null;
@@ -135,11 +135,7 @@ public class LGRendererManager : Singleton<LGRendererManager>
 
     public static void ClearPreview(DownloadableItem item)
     {
-        string path = item != null ? item.GetPath(false) : null;
-        if (!string.IsNullOrEmpty(path))
-        {
-            images.Remove(path);
-        }
+        images.Remove(item.GetPath(false));
     }
 
     // Stop clears its priority and the ones above it (a video played at 1 is stopped with priority 0)

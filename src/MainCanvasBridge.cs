@@ -23,15 +23,12 @@ public class MainCanvasBridge : MonoBehaviour
 
     void Awake()
     {
-        if (searchInputField != null)
-        {
-            searchInputField.onEndEdit.AddListener(SearchTermEndEdit);
-        }
+        searchInputField.onEndEdit.AddListener(SearchTermEndEdit);
     }
 
     void SearchTermEndEdit(string term)
     {
-        if (ViewManager.GetCurrentView() != ViewManager.ViewType.Search && LayoutManager.instance)
+        if (ViewManager.GetCurrentView() != ViewManager.ViewType.Search)
         {
             LayoutManager.instance.OnSearchAreaTouch();
         }

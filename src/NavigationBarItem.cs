@@ -8,10 +8,7 @@ public class NavigationBarItem : MonoBehaviour
         Color color = active ? LayoutManager.HighlightColor : Color.white;
         foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
         {
-            if (graphic is Text || graphic is Image)
-            {
-                graphic.color = color;
-            }
+            graphic.color = color;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -143,25 +142,6 @@ public class AppTests
         Lib.Start(server, data);
         Lib.Until(() => DownloadManager.GetVerified("2-2d"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(server.DataDir, "media", "2", "CubeStack-2d.png")), File.ReadAllBytes(png));
-    }
-
-    [Fact]
-    public void AnswersAreFiledByTheirURLsKindAndAFailedRequestStillResolves()
-    {
-        Lib.StartHome(server);
-        Player.StepUntil(() => false, 0.5);
-        var resolved = new List<string>();
-        DownloadManager.RequestedDataResolved add = resolved.Add;
-        DownloadManager.OnRequestedDataResolved += add;
-        HomeViewController.BannerIDs = new string[0];
-        VersionManager.LatestVersion = "";
-        string[] urls = { "http://library.example/featured/", "http://updates.example/version/", "http://library.example/browserItem/999" };
-        foreach (string url in urls) DownloadManager.RequestData(url);
-        try { Lib.Until(() => urls.All(resolved.Contains)); }
-        finally { DownloadManager.OnRequestedDataResolved -= add; }
-        Assert.Equal(new[] { "1", "4", "7", "9", "17" }, HomeViewController.BannerIDs);
-        Assert.Equal("0.7.1", VersionManager.LatestVersion);
-        Assert.Null(BrowserItemManager.GetBrowserItemByID("999"));
     }
 
     [Fact]

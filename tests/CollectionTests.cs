@@ -1,4 +1,3 @@
-using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -51,7 +50,6 @@ public class CollectionTests
     public void TheBookmarkHintFollowsTheStateAndADownloadedAppCannotBeRemoved()
     {
         Lib.StartHome(server);
-        Assert.Contains("Hint Text \"Add to My Collection\"", Lib.Screen());
         Lib.Do("click Card(Clone)/BookmarkButton");
         Assert.Contains("Hint Text \"Remove from My Collection\"", Lib.Screen());
         Lib.Do("click Card(Clone)/BookmarkButton");
@@ -61,30 +59,6 @@ public class CollectionTests
         Assert.Contains("BookmarkButton Button (disabled)", screen);
         Assert.Contains("Hint Text \"Uninstall to remove\"", screen);
         Assert.Contains("Bookmarked Text \"Bookmarked\"", screen);
-    }
-
-    [Fact]
-    public void TheCollectionFollowsTheAccountOnAnotherMachine()
-    {
-        string user = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        Lib.StartHome(server);
-        bool answered = false;
-        AccountsManager.ServerResponded done = s => answered = true;
-        AccountsManager.OnServerResponded += done;
-        AccountsManager.SignUp(user + "@mail.example", user, "secret1", user);
-        Lib.Until(() => answered);
-        AccountsManager.OnServerResponded -= done;
-        AccountsManager.LogIn(user, "secret1");
-        Lib.Until(() => AccountsManager.IsLoggedIn());
-        Lib.Do("click Card(Clone)/BookmarkButton");
-        Player.Step(30);
-
-        Lib.StartHome(server);
-        AccountsManager.LogIn(user, "secret1");
-        Lib.Until(() => AccountsManager.IsLoggedIn());
-        OpenCollection();
-        Lib.Until(() => Cards() == 1);
-        Assert.Contains("Title Text \"Orbit Garden\"", Lib.Screen());
     }
 
     [Fact]

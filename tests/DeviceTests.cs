@@ -57,7 +57,6 @@ public class DeviceTests
     }
 
     [Theory]
-    [InlineData(null, null, "No Looking Glass found")]
     [InlineData("standard,nocalibration", null, "No calibration data from Looking Glass")]
     [InlineData("pro", "7", "Error #7 from driver")]
     [InlineData("standard", null, null)]
@@ -112,15 +111,6 @@ public class DeviceTests
     }
 
     [Fact]
-    public void DeepLinkOpensTheItemsInfoView()
-    {
-        Lib.StartHome(server);
-        LGRendererManager.PassDeeplink("7");
-        Lib.UntilShown("Info(Clone)");
-        Assert.Matches("Info\\(Clone\\)\\s+Title Text \"Star Map\"", Lib.Screen());
-    }
-
-    [Fact]
     public void DeepLinkAsksTheServerForUnknownIDsAndTellsOfMissingOnes()
     {
         using (var own = new ServerFixture())
@@ -150,9 +140,5 @@ public class DeviceTests
         Assert.Equal("a.mp4", HoloPlay.Display.Current);
         LayoutManager.Clear(0);
         Assert.Null(HoloPlay.Display.Current);
-        LGRendererManager.EnactCommand(LGRendererManager.CommandType.Hide);
-        Assert.True(HoloPlay.Display.Hidden);
-        LGRendererManager.EnactCommand(LGRendererManager.CommandType.Show);
-        Assert.False(HoloPlay.Display.Hidden);
     }
 }

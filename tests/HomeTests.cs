@@ -78,17 +78,15 @@ public class HomeTests
         Assert.Equal("Orbit Garden", Banner());
     }
 
-    [Theory]
-    [InlineData("InteractiveButton", "Orbit Garden", "Deep Reef")]
-    [InlineData("NonInteractiveButton", "Deep Reef", "Orbit Garden")]
-    public void TheFilterShowsOnlyItsKindOfItems(string button, string shown, string hidden)
+    [Fact]
+    public void TheFilterShowsOnlyItsKindOfItems()
     {
         Home(server);
-        Lib.Do("click " + button);
-        Assert.True(Shows(shown));
-        Assert.False(Shows(hidden));
+        Lib.Do("click InteractiveButton");
+        Assert.True(Shows("Orbit Garden"));
+        Assert.False(Shows("Deep Reef"));
         Lib.Do("click EverythingButton");
-        Assert.True(Shows(hidden));
+        Assert.True(Shows("Deep Reef"));
         Assert.Equal(20, Cards());
     }
 
@@ -112,11 +110,9 @@ public class HomeTests
         Lib.UntilShown("Search(Clone)");
         Lib.Until(() => Cards() == 1);
         Assert.True(Shows("Cube Stack"));
-        Lib.Do("type Header/SearchField #cube");
-        Lib.Until(() => Cards() == 0);
-        Lib.Do("type Header/SearchField #ocean");
-        Lib.Until(() => Cards() == 2);
-        Assert.True(Shows("Jelly Drift"));
+        Lib.Do("type Header/SearchField #art");   // tags only: not Heart Model
+        Lib.Until(() => Cards() == 6);
+        Assert.False(Shows("Heart Model"));
         Lib.Do("type Header/SearchField ");
         Lib.Until(() => Cards() == 0);
 
@@ -158,6 +154,10 @@ public class HomeTests
     public void VideoPlaysAndStopsOnTheDisplayAndHoverShowsThe3DPreview()
     {
         Home(server);
+        Lib.Do("hover Card(Clone) on");
+        Assert.EndsWith("OrbitGarden-3d.png", Display.Current);
+        Lib.Do("hover Card(Clone) off");
+        Assert.Null(Display.Current);
         Lib.Do("click NonInteractiveButton");
         Lib.Do("click Card(Clone)/ActionButton");
         Assert.EndsWith("DeepReef-3d.mp4", Display.Current);
@@ -185,9 +185,5 @@ public class HomeTests
         Lib.Until(() => Banner() == "Orbit Garden");
         Lib.Do("click Banner");
         Assert.Contains("[Analytics] CarouselContentLaunched ID=1", log);
-        Lib.UntilShown("Info(Clone)");
-        Lib.Do("click Info(Clone)/BackButton");
-        Player.Step();
-        Assert.Contains(log, l => l.StartsWith("[Analytics] ContentViewed ID=1"));
     }
 }

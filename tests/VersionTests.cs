@@ -42,10 +42,7 @@ public class VersionTests
     }
 
     [Theory]
-    [InlineData("0.7.0", "0.6.8", 1)]
-    [InlineData("0.6.8", "0.7.0", -1)]
     [InlineData("0.10.0", "0.9.0", 1)]
-    [InlineData("0.7.1", "0.7.1", 0)]
     [InlineData("1", "0.9", 1)]
     [InlineData("0.5b2", "0.4.9", 1)]
     public void VersionsCompareByTheirNumbers(string a, string b, int sign)

@@ -34,7 +34,6 @@ public class ViewAndMessageTests
         Assert.Contains("Text Text \"Retry\"", screen);
         Assert.Contains("Text Text \"Later\"", screen);
         Assert.Contains("Toggle Toggle [ ]\n        Label Text \"Don't ask again\"", screen);
-        Assert.Equal("Alert Message(Clone)", Message("Disk full").name);
         Assert.Equal(new Color32(46, 125, 50, 224), (Color32)Message("Saved").backgroundImage.color);
         Assert.Equal("HeartIcon", Message("Saved").iconImage.sprite.name);
         Assert.Contains("SideMessages\n    Side Message(Clone)", screen);

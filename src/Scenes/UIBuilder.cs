@@ -8,10 +8,7 @@ public static class UIBuilder
     public static GameObject Obj(Transform parent, string name, bool active = true)
     {
         GameObject go = new GameObject(name);
-        if (parent != null)
-        {
-            go.transform.SetParent(parent, false);
-        }
+        go.transform.SetParent(parent, false);
         go.SetActive(active);
         return go;
     }

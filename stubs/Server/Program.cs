@@ -150,7 +150,7 @@ class Site
         Func<int, string> link = n => r.Scheme + "://" + r.Host + r.Path + QueryString.Create(
             r.Query.Where(kv => kv.Key != "page").Select(kv => new KeyValuePair<string, string>(kv.Key, kv.Value.ToString()))
                 .Append(new KeyValuePair<string, string>("page", n.ToString())));
-        return Results.Json(new { count = all.Count, next = page * PageSize < all.Count ? link(page + 1) : null, previous = page > 1 ? link(page - 1) : null,
+        return Results.Json(new { next = page * PageSize < all.Count ? link(page + 1) : null,
             results = all.Skip((page - 1) * PageSize).Take(PageSize).Select(BrowserItem).ToList() }, Json);
     }
 
@@ -159,8 +159,7 @@ class Site
         return new {
             i.id, i.displayName, description = i.description ?? "", featuredDescription = i.featuredDescription ?? "", tagline = i.tagline ?? "",
             i.contentType, i.leap_required, shareableLink = Cat.library + "/share/" + i.id, version = i.version ?? "1.0", min_support = i.min_support ?? "",
-            arguments = i.arguments ?? "", window_name = i.window_name ?? "", tool_types = i.tool_types ?? new string[0], author = i.author ?? "",
-            tags = i.tags ?? new string[0],
+            arguments = i.arguments ?? "", window_name = i.window_name ?? "", tool_types = i.tool_types ?? new string[0],
             downloadableItems = i.files.Select(pt => new { id = i.id + "-" + Short(pt), browserItem = i.id, itemFile = Cat.library + "/media/" + i.id + "/" + FileName(i, pt),
                 platformType = pt, version = i.version ?? "1.0", lastUpdated = i.date, createdAt = i.date }).ToList()
         };
