@@ -57,6 +57,7 @@ public class DeviceTests
     }
 
     [Theory]
+    [InlineData("nodriver", null, "No response from driver")]
     [InlineData("standard,nocalibration", null, "No calibration data from Looking Glass")]
     [InlineData("pro", "7", "Error #7 from driver")]
     [InlineData("standard", null, null)]

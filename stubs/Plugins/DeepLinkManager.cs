@@ -15,8 +15,8 @@ namespace ImaginationOverflow.UniversalDeepLinking
         static List<string> ReceivedUris()
         {
             var uris = new List<string>();
-            foreach (var arg in Player.Arguments ?? new string[0])
-                if (arg != null && arg.StartsWith("dranelix://", StringComparison.OrdinalIgnoreCase)) uris.Add(arg);
+            foreach (var arg in Player.Arguments)
+                if (arg.StartsWith("dranelix://", StringComparison.OrdinalIgnoreCase)) uris.Add(arg);
             return uris;
         }
 
@@ -25,7 +25,6 @@ namespace ImaginationOverflow.UniversalDeepLinking
         {
             add
             {
-                if (value == null) return;
                 foreach (var uri in ReceivedUris()) value(new LinkActivation(uri));
             }
             remove { } // links only come at start-up, so nothing is raised later

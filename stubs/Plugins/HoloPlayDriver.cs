@@ -1,5 +1,6 @@
 // Stand-in for the HoloPlay driver (the Looking Glass device service, not here): answers the calibration state as JSON,
-// made from the settings HOLOPLAY_DEVICE ("hardwareVersion[,state[,WxH]]", unset = no device) and HOLOPLAY_ERROR (n).
+// made from the settings HOLOPLAY_DEVICE ("hardwareVersion[,state[,WxH]]", unset = no device, "nodriver" = no answer)
+// and HOLOPLAY_ERROR (n).
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -15,6 +16,10 @@ namespace HoloPlay
             int.TryParse(Environment.GetEnvironmentVariable("HOLOPLAY_ERROR"), out error);
             var devices = new List<object>();
             string setting = Environment.GetEnvironmentVariable("HOLOPLAY_DEVICE");
+            if (setting == "nodriver")
+            {
+                return string.Empty;
+            }
             if (error == 0 && !string.IsNullOrWhiteSpace(setting))
             {
                 string[] parts = setting.Split(',');

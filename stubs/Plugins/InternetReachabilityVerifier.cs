@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 
 public class InternetReachabilityVerifier : MonoBehaviour
 {
-    public enum Status { Offline, PendingVerification, Error, Mismatch, NetVerified }
+    public enum Status { Offline, PendingVerification, Error, NetVerified }
 
     public delegate void StatusChangedDelegate(Status newStatus);
     public StatusChangedDelegate statusChangedDelegate;

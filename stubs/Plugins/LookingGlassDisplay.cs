@@ -9,7 +9,6 @@ namespace HoloPlay
     {
         public static string Current { get; private set; }   // the path shown; null = the screen saver
         public static bool Hidden { get; private set; }
-        public static readonly List<string> Preloaded = new List<string>();
         public static readonly List<string> History = new List<string>();   // every line printed
 
         // path null or empty: the screen saver
@@ -21,10 +20,7 @@ namespace HoloPlay
             Print(path == null ? "screen saver" : "showing " + path);
         }
 
-        public static void Preload(string path)
-        {
-            if (!Preloaded.Contains(path)) Preloaded.Add(path);
-        }
+        public static void Preload(string path) { }
 
         public static void SetHidden(bool hidden)
         {

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public static readonly List<string> OpenedURLs = new List<string>();
 
-        public static bool isPlaying { get { return true; } }
-
         // LIBRARY_DATA_PATH, default $HOME/.local/share/Library; made when missing.
         public static string persistentDataPath
         {

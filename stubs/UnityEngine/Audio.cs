@@ -9,12 +9,6 @@ namespace UnityEngine
         {
             return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
-
-        // A blank placeholder clip of the given length.
-        public static AudioClip Create(string name, float lengthSeconds)
-        {
-            return new AudioClip { name = name, length = lengthSeconds };
-        }
     }
 
     public class AudioSource : Behaviour

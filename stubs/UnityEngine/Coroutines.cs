@@ -17,7 +17,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone => true;
-        public virtual float progress => 1f;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -70,7 +69,6 @@ namespace UnityEngine
                 }
                 object current = top.Current;
                 if (current is IEnumerator nested) { co.stack.Push(nested); continue; }
-                if (current is Coroutine other && other.done) continue;
                 co.waitFor = current;
                 if (current is WaitForSeconds wait) co.resumeAt = Time.time + wait.seconds;
                 return;
@@ -88,7 +86,6 @@ namespace UnityEngine
             if (co.frame == Time.frameCount) return false;
             object w = co.waitFor;
             if (w is WaitForSeconds) return Time.time >= co.resumeAt;
-            if (w is Coroutine other) return other.done;
             if (w is AsyncOperation op)
             {
                 try { return op.isDone; }
@@ -107,8 +104,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(Coroutine co) { Finish(co); }
-
         internal static void Stop(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (Coroutine co in running.ToArray())
@@ -126,9 +121,9 @@ namespace UnityEngine
             timers.Add(new Timer { owner = owner, method = method, at = Time.time + delay });
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        internal static void CancelInvoke(MonoBehaviour owner)
         {
-            timers.RemoveAll(t => t.owner == (object)owner && (method == null || t.method == method));
+            timers.RemoveAll(t => t.owner == (object)owner);
         }
 
         internal static void RunTimers()

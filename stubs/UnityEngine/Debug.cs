@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
@@ -12,7 +12,6 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, Text(message), ""); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
         public static void LogException(Exception exception)
         {
@@ -23,8 +22,7 @@ namespace UnityEngine
 
         static void Write(LogType type, string condition, string stackTrace)
         {
-            string tag = type == LogType.Log ? "Log" : type.ToString();
-            Player.Print("[" + tag + "] " + condition);
+            Player.Print("[" + type + "] " + condition);
             Application.RaiseLog(condition, stackTrace, type);
         }
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             isAsset = World.buildingAsset > 0;
@@ -24,11 +24,9 @@ namespace UnityEngine
             t.gameObject = this;
             this.components.Add(t);
             World.Add(this);
-            foreach (Type type in components) AddComponent(type);
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return activeSelfValue; } }
 
         public bool activeInHierarchy
@@ -81,19 +79,17 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        public T GetComponentInChildren<T>()
         {
-            if (!includeInactive && !activeInHierarchy) return null;
-            Component c = GetComponent(type);
+            if (!activeInHierarchy) return default(T);
+            T c = GetComponent<T>();
             if (c != null) return c;
             foreach (Transform child in transform.children)
             {
-                c = child.gameObject.GetComponentInChildren(type, includeInactive);
+                c = child.gameObject.GetComponentInChildren<T>();
                 if (c != null) return c;
             }
-            return null;
+            return default(T);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -110,17 +106,15 @@ namespace UnityEngine
             foreach (Transform child in transform.children) child.gameObject.CollectInChildren(list, includeInactive);
         }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-        public Component GetComponentInParent(Type type)
+        // Called on active objects only (hover), so every parent is active.
+        public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                if (!t.gameObject.activeInHierarchy) continue;
-                Component c = t.gameObject.GetComponent(type);
+                T c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
             }
-            return null;
+            return default(T);
         }
     }
 }

@@ -6,11 +6,10 @@ namespace UnityEngine
 {
     public static class Input
     {
-        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 
         public static string[] GetJoystickNames()
         {
@@ -21,25 +20,14 @@ namespace UnityEngine
             return names;
         }
 
-        // Pressed for the next frame, released the frame after.
+        // Pressed for the next frame only.
         internal static void Press(KeyCode key) { down.Add(key); held.Add(key); }
 
-        internal static void EndFrame()
-        {
-            up.Clear();
-            up.UnionWith(held);
-            held.Clear();
-            down.Clear();
-        }
-
-        internal static void Reset() { down.Clear(); held.Clear(); up.Clear(); }
+        internal static void EndFrame() { down.Clear(); held.Clear(); }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281
+        Escape = 27, N = 110, Y = 121, UpArrow = 273, DownArrow = 274
     }
 }

@@ -25,21 +25,10 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
-            return (T)FromJson(json, typeof(T));
-        }
-
-        public static object FromJson(string json, Type type)
-        {
-            if (json == null)
-                throw new ArgumentNullException(nameof(json));
-            if (type == null)
-                throw new ArgumentNullException(nameof(type));
-            if (typeof(Object).IsAssignableFrom(type))
-                throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             object result;
             try
             {
-                result = JsonSerializer.Create(settings).Deserialize(new StringReader(json), type);
+                result = JsonSerializer.Create(settings).Deserialize(new StringReader(json), typeof(T));
             }
             catch (JsonException e)
             {
@@ -47,15 +36,10 @@ namespace UnityEngine
             }
             if (result == null)
                 throw new ArgumentException("JSON parse error: The document is empty.");
-            return result;
+            return (T)result;
         }
 
-        public static string ToJson(object obj)
-        {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj, bool prettyPrint = false)
         {
             if (obj == null)
                 return "";
@@ -136,7 +120,7 @@ namespace UnityEngine
             internal static bool IsSerializableType(Type type, bool allowCollection)
             {
                 if (type.IsPrimitive || type.IsEnum || type == typeof(string))
-                    return type != typeof(IntPtr) && type != typeof(UIntPtr);
+                    return true;
                 if (allowCollection && type.IsArray)
                     return type.GetArrayRank() == 1 && IsSerializableType(type.GetElementType(), false);
                 if (allowCollection && IsList(type))

@@ -1,10 +1,7 @@
 // Stand-in for the Unity engine (not available here): Object, the base of everything the engine owns.
-using System;
-
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideInHierarchy = 1, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -34,23 +31,13 @@ namespace UnityEngine
             World.pendingDestroy.Add(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go == null) return;
-            if (go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
-            else go.dontDestroyOnLoad = true;
-        }
+        // The project hands it root GameObjects only.
+        public static void DontDestroyOnLoad(Object target) { ((GameObject)target).dontDestroyOnLoad = true; }
 
-        public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
-
-        // A prefab is re-made by its builder, so what the builder wires is wired on every copy.
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        // A prefab (a GameObject made with Player.Prefab) is re-made by its builder, so what the builder wires is wired on every copy.
+        public static T Instantiate<T>(T original, Transform parent = null) where T : Object
         {
-            if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null || source.builder == null)
-                throw new NotSupportedException("Instantiate: only prefabs made with Player.Prefab can be copied here: " + original.name);
+            GameObject source = (GameObject)(Object)original;
             GameObject copy;
             World.BeginBuild();
             try
@@ -61,20 +48,17 @@ namespace UnityEngine
                 if (parent != null) copy.transform.SetParent(parent, false);
             }
             finally { World.EndBuild(); }
-            if (original is Component) return (T)(Object)copy.GetComponent(original.GetType());
             return (T)(Object)copy;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-
-        public static Object FindObjectOfType(Type type)
+        // The project looks for components only.
+        public static T FindObjectOfType<T>() where T : Object
         {
             foreach (GameObject go in World.AllInHierarchyOrder())
             {
                 if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) return go;
                 foreach (Component c in go.components)
-                    if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+                    if (!c.destroyed && c is T t) return t;
             }
             return null;
         }

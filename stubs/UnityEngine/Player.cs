@@ -134,15 +134,14 @@ namespace UnityEngine
             pendingScene = null;
             inFrame = quitRequested = quitting = focusSent = HasQuit = false;
             Arguments = new string[0];
-            Time.time = Time.unscaledTime = Time.deltaTime = 0;
+            Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
-            Input.Reset();
+            Input.EndFrame();
             Screen.Reset();
             PlayerPrefs.Forget();
             lock (Application.OpenedURLs) Application.OpenedURLs.Clear();
             Application.ClearLogListeners();
             GUIUtility.Reset();
-            EventSystem.current = null;
         }
 
         internal static void Print(string line)
@@ -178,7 +177,6 @@ namespace UnityEngine
                 Time.frameCount++;
                 Time.deltaTime = deltaTime;
                 Time.time += deltaTime;
-                Time.unscaledTime += deltaTime;
                 World.StartPass();
                 if (!focusSent)
                 {
@@ -326,7 +324,7 @@ namespace UnityEngine
                     else Print("[Player] not interactable: " + go.name);
                 }
                 if (c is Toggle toggle && toggle.interactable) toggle.isOn = !toggle.isOn;
-                if (c is IPointerClickHandler handler) handler.OnPointerClick(new PointerEventData(EventSystem.current));
+                if (c is IPointerClickHandler handler) handler.OnPointerClick(new PointerEventData());
             }
         }
 
@@ -345,8 +343,8 @@ namespace UnityEngine
             foreach (Component c in go.components.ToArray())
             {
                 if (c.destroyed || (c is Behaviour b && !b.enabled)) continue;
-                if (on && c is IPointerEnterHandler enter) enter.OnPointerEnter(new PointerEventData(EventSystem.current));
-                if (!on && c is IPointerExitHandler exit) exit.OnPointerExit(new PointerEventData(EventSystem.current));
+                if (on && c is IPointerEnterHandler enter) enter.OnPointerEnter(new PointerEventData());
+                if (!on && c is IPointerExitHandler exit) exit.OnPointerExit(new PointerEventData());
             }
         }
 

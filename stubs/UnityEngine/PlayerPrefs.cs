@@ -60,11 +60,6 @@ namespace UnityEngine
             lock (typeof(PlayerPrefs)) { if (Values.Remove(key)) Save(); }
         }
 
-        public static void DeleteAll()
-        {
-            lock (typeof(PlayerPrefs)) { Values.Clear(); Save(); }
-        }
-
         public static void Save()
         {
             lock (typeof(PlayerPrefs))

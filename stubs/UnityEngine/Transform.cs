@@ -1,32 +1,17 @@
 // Stand-in for the Unity engine (not available here): Transform and RectTransform (every GameObject has a RectTransform).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
 
         internal Transform() { }
 
-        public Transform parent { get { return parentValue; } set { SetParent(value); } }
+        public Transform parent { get { return parentValue; } }
         public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentValue != null) t = t.parentValue;
-                return t;
-            }
-        }
-
-        public void SetParent(Transform parent) { SetParent(parent, true); }
 
         // Positions are not modelled, so worldPositionStays changes nothing here.
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -42,23 +27,12 @@ namespace UnityEngine
             if (was != now) World.ActiveChanged(gameObject, now);
         }
 
-        List<Transform> Siblings { get { return parentValue != null ? parentValue.children : null; } }
-
         public void SetAsFirstSibling()
         {
-            if (Siblings == null) return;
-            Siblings.Remove(this);
-            Siblings.Insert(0, this);
+            if (parentValue == null) return;
+            parentValue.children.Remove(this);
+            parentValue.children.Insert(0, this);
         }
-
-        public void SetAsLastSibling()
-        {
-            if (Siblings == null) return;
-            Siblings.Remove(this);
-            Siblings.Add(this);
-        }
-
-        public int GetSiblingIndex() { return Siblings == null ? 0 : Siblings.IndexOf(this); }
 
         // "a/b/c": a child named a, its child b, ... (inactive ones too, as in Unity).
         public Transform Find(string path)
@@ -95,17 +69,6 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMin;
                 sizeDelta -= offset;
                 anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMax;
-                sizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, pivot);
             }
         }
     }

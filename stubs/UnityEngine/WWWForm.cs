@@ -23,17 +23,12 @@ namespace UnityEngine
             types.Add("text/plain; charset=\"utf-8\"");
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             containsFiles = true;
             names.Add(fieldName);
             values.Add(contents);
-            fileNames.Add(fileName ?? fieldName + ".dat");
+            fileNames.Add(fileName);
             types.Add(mimeType ?? "application/octet-stream");
         }
 

@@ -198,7 +198,7 @@ namespace UnityEngine
             {
                 behaviours.Remove(mb);
                 Coroutines.StopAll(mb);
-                Coroutines.CancelInvoke(mb, null);
+                Coroutines.CancelInvoke(mb);
             }
         }
 

@@ -1,25 +1,13 @@
 // Stand-in for Unity's UnityEngine.Networking.DownloadHandler (the engine is not here).
 using System;
-using System.Text;
 
 namespace UnityEngine.Networking
 {
     public class DownloadHandler : IDisposable
     {
-        public byte[] data { get { return GetData(); } }
-
         public string text { get { return GetText(); } }
 
-        protected virtual byte[] GetData()
-        {
-            return null;
-        }
-
-        protected virtual string GetText()
-        {
-            byte[] bytes = GetData();
-            return bytes == null ? null : Encoding.UTF8.GetString(bytes);
-        }
+        protected virtual string GetText() { return null; }
 
         // Called by UnityWebRequest on its worker thread.
         internal virtual void Begin() { }

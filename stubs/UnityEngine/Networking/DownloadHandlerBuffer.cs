@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking.DownloadHandlerBuffer (the engine is not here).
 using System.IO;
+using System.Text;
 
 namespace UnityEngine.Networking
 {
@@ -7,10 +8,10 @@ namespace UnityEngine.Networking
     {
         readonly MemoryStream buffer = new MemoryStream();
 
-        protected override byte[] GetData()
+        protected override string GetText()
         {
             lock (buffer)
-                return buffer.ToArray();
+                return Encoding.UTF8.GetString(buffer.ToArray());
         }
 
         internal override void ReceiveData(byte[] bytes, int count)

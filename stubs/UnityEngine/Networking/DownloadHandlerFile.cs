@@ -18,11 +18,6 @@ namespace UnityEngine.Networking
         }
 
         // As in Unity, the body is not kept in memory.
-        protected override byte[] GetData()
-        {
-            throw new NotSupportedException("Raw data access is not supported");
-        }
-
         protected override string GetText()
         {
             throw new NotSupportedException("String access is not supported");

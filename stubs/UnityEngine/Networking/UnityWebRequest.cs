@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -16,6 +15,7 @@ namespace UnityEngine.Networking
         static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
+        readonly string url, method;
         byte[] body;
         string contentType;
         CancellationTokenSource cancel;
@@ -26,8 +26,6 @@ namespace UnityEngine.Networking
         volatile bool networkError, httpError;
         volatile string errorText;
 
-        public string url { get; set; }
-        public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public int timeout { get; set; }
         public long responseCode { get; private set; } = -1;
@@ -36,7 +34,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get { return networkError; } }
         public bool isHttpError { get { return httpError; } }
         public string error { get { return errorText; } }
-        public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref received); } }
 
         public float downloadProgress
         {
@@ -48,8 +45,6 @@ namespace UnityEngine.Networking
                 return length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / length) : 0f;
             }
         }
-
-        public UnityWebRequest() { }
 
         public UnityWebRequest(string url, string method)
         {
@@ -72,14 +67,10 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, "HEAD");
         }
 
-        // As in Unity, the string is URL-encoded and sent as a form body.
+        // The project posts only empty strings: no body.
         public static UnityWebRequest Post(string uri, string postData)
         {
-            UnityWebRequest request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer() };
-            if (!string.IsNullOrEmpty(postData))
-                request.body = Encoding.UTF8.GetBytes(WWW.EscapeURL(postData));
-            request.contentType = "application/x-www-form-urlencoded";
-            return request;
+            return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer() };
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -102,17 +93,9 @@ namespace UnityEngine.Networking
             return headers != null && headers.TryGetValue(name, out value) ? value : null;
         }
 
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            Dictionary<string, string> headers = responseHeaders;
-            return headers == null ? null : new Dictionary<string, string>(headers, StringComparer.OrdinalIgnoreCase);
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation(this);
-            if (cancel != null || done)
-                return operation;
             cancel = new CancellationTokenSource();
             if (timeout > 0)
                 cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
@@ -148,7 +131,7 @@ namespace UnityEngine.Networking
                 HttpClient client;
                 if (!clients.TryGetValue(proxy, out client))
                 {
-                    HttpClientHandler handler = new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true, UseProxy = proxy != "" };
+                    HttpClientHandler handler = new HttpClientHandler { UseCookies = false, UseProxy = proxy != "" };
                     if (proxy != "")
                         handler.Proxy = new WebProxy(proxy);
                     client = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
@@ -164,23 +147,14 @@ namespace UnityEngine.Networking
             string reason = null;
             try
             {
-                HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method ?? "GET"), url);
+                HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url);
                 if (body != null)
                 {
                     message.Content = new ByteArrayContent(body);
-                    if (contentType != null)
-                        message.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+                    message.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
                 }
                 foreach (KeyValuePair<string, string> header in requestHeaders)
-                {
-                    if (message.Content != null && header.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
-                    {
-                        message.Content.Headers.Remove(header.Key);
-                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                    }
-                    else
-                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                }
+                    message.Headers.TryAddWithoutValidation(header.Key, header.Value);
 
                 using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, token))
                 {

@@ -3,7 +3,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; private set; }
+        readonly UnityWebRequest webRequest;
 
         internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest)
         {
@@ -11,7 +11,5 @@ namespace UnityEngine.Networking
         }
 
         public override bool isDone { get { return webRequest.isDone; } }
-
-        public override float progress { get { return webRequest.isDone ? 1f : webRequest.downloadProgress; } }
     }
 }

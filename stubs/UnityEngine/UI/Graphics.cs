@@ -9,7 +9,7 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
+        public float fillAmount;
     }
 
     public class RawImage : Graphic

@@ -30,20 +30,20 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : MonoBehaviour
     {
-        public Vector2 referenceResolution = new Vector2(800, 600);
+        public Vector2 referenceResolution;
         public float matchWidthOrHeight;
     }
 
     public class GridLayoutGroup : MonoBehaviour
     {
         public RectOffset padding = new RectOffset();
-        public Vector2 cellSize = new Vector2(100, 100);
+        public Vector2 cellSize;
         public Vector2 spacing;
-        public int constraintCount = 2;
+        public int constraintCount;
     }
 
     public class AspectRatioFitter : MonoBehaviour
     {
-        public float aspectRatio = 1f;
+        public float aspectRatio;
     }
 }

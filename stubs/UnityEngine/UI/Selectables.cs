@@ -9,7 +9,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic;
 
         // Selection (keyboard focus) is not modelled.
-        public virtual void Select() { }
+        public void Select() { }
     }
 
     public class Button : Selectable
@@ -56,7 +56,5 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public void ActivateInputField() { Select(); }
     }
 }
