@@ -505,19 +505,13 @@ public class DownloadManager : Singleton<DownloadManager>
 
         data.SetApplicationPath();
 
-        // An archive may not carry the execute bit
-        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && File.Exists(data.applicationPath))
-        {
-            File.SetUnixFileMode(data.applicationPath, File.GetUnixFileMode(data.applicationPath) | UnixFileMode.UserExecute);
-        }
-
         if (onDecompressed != null)
         {
             onDecompressed(data.applicationPath);
         }
     }
 
-    // This platform's executable in the directory: Windows *.exe, macOS *.app, Linux *.x86_64 or else an executable file
+    // This platform's executable in the directory: Windows *.exe, macOS *.app, Linux *.x86_64
     public static string GetApplicationPathInDirectory(string directoryPath)
     {
         if (string.IsNullOrEmpty(directoryPath) || !Directory.Exists(directoryPath))
@@ -536,9 +530,7 @@ public class DownloadManager : Singleton<DownloadManager>
             return Directory.GetDirectories(directoryPath, "*.app", SearchOption.AllDirectories).OrderBy(path => path).FirstOrDefault();
         }
 
-        string[] files = Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories).OrderBy(path => path).ToArray();
-        return files.FirstOrDefault(path => path.EndsWith(".x86_64"))
-            ?? files.FirstOrDefault(path => (File.GetUnixFileMode(path) & UnixFileMode.UserExecute) != 0);
+        return Directory.GetFiles(directoryPath, "*.x86_64", SearchOption.AllDirectories).OrderBy(path => path).FirstOrDefault();
     }
 }
 // ********************************************************************************

@@ -32,7 +32,6 @@ public class ShareManager
     public static void ShareClipboard(string url)
     {
         GUIUtility.systemCopyBuffer = url;
-        MessageManager.ShowMessage(MessageManager.MessageStyle.Positive, "Link copied", null, false, MessageManager.MessageType.Side);
     }
 
     public static bool IsValidURL(string url)

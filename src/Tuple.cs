@@ -1,6 +1,3 @@
-using System;
-
-[Serializable]
 public class Tuple<T1, T2>
 {
     public T1 first;

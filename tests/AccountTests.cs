@@ -108,6 +108,23 @@ public class AccountTests : IDisposable
         Lib.Until(() => Lib.Screen().Contains("Collection(Clone)") && Lib.Screen().Contains("Orbit Garden"));
     }
 
+    // An item of the account's collection that no loaded page holds is asked of the server, then shown.
+    [Fact]
+    public void TheCollectionViewShowsAnAccountsItemThatNoLoadedPageHolds()
+    {
+        using var own = new ServerFixture();
+        Lib.StartHome(own);
+        Lib.Until(() => BrowserItemManager.GetBrowserItemByID("25") != null && BrowserItemManager.GetBrowserItemByID("3") != null);
+        string user = NewName();
+        SignUp(user);
+        LogIn(user, "secret1");
+        own.AddLateComet();
+        Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateCollection(new[] { "26" })));
+        Lib.Do("click Header/CollectionButton");
+        Lib.Do("click Collection(Clone)/RefreshButton");
+        Lib.UntilShown("Title Text \"Late Comet\"");
+    }
+
     // Add, remove, top and blocked items, and their order, kept across a restart.
     [Fact]
     public void CollectionManagerKeepsItsItemsInOrderAcrossARestart()

@@ -143,20 +143,4 @@ public class AppTests
         Lib.Until(() => DownloadManager.GetVerified("2-2d"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(server.DataDir, "media", "2", "CubeStack-2d.png")), File.ReadAllBytes(png));
     }
-
-    [Fact]
-    public void TheApplicationInADirectoryIsItsX86_64ElseAnExecutableFile()
-    {
-        string dir = Lib.TempDir("app"), run = Path.Combine(dir, "a", "run"), game = Path.Combine(dir, "b", "Game.x86_64");
-        Assert.Null(DownloadManager.GetApplicationPathInDirectory(Path.Combine(dir, "missing")));
-        File.WriteAllText(Path.Combine(dir, "readme.txt"), "");
-        Assert.Null(DownloadManager.GetApplicationPathInDirectory(dir));
-        Directory.CreateDirectory(Path.GetDirectoryName(run));
-        File.WriteAllText(run, "");
-        File.SetUnixFileMode(run, UnixFileMode.UserRead | UnixFileMode.UserExecute);
-        Assert.Equal(run, DownloadManager.GetApplicationPathInDirectory(dir));
-        Directory.CreateDirectory(Path.GetDirectoryName(game));
-        File.WriteAllText(game, "");
-        Assert.Equal(game, DownloadManager.GetApplicationPathInDirectory(dir));
-    }
 }

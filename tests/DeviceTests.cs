@@ -117,10 +117,7 @@ public class DeviceTests
         using (var own = new ServerFixture())
         {
             Lib.StartHome(own);
-            string catalogue = File.ReadAllText(own.Catalogue);
-            var item = new Regex("\\{[^{}]*\"id\": *\"7\"[^{}]*\\}").Match(catalogue);
-            string added = item.Value.Replace("\"7\"", "\"26\"").Replace("Star Map", "Late Comet");
-            File.WriteAllText(own.Catalogue, catalogue.Insert(item.Index, added + ","));
+            own.AddLateComet();
             LGRendererManager.PassDeeplink("26");
             Lib.Until(() => Regex.IsMatch(Lib.Screen(), "Info\\(Clone\\)\\s+Title Text \"Late Comet\""));
             LGRendererManager.PassDeeplink("999");

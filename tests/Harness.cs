@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -25,6 +26,14 @@ public sealed class ServerFixture : IDisposable
         File.Copy(Path.Combine(AppContext.BaseDirectory, "catalogue.json"), Catalogue);
         Url = "http://127.0.0.1:" + Lib.FreePort();
         app = LibraryServer.Start(Url, DataDir, Catalogue);
+    }
+
+    // Item 26, "Late Comet" (a copy of item 7), added to the catalogue, which the server re-reads.
+    public void AddLateComet()
+    {
+        string catalogue = File.ReadAllText(Catalogue);
+        var item = new Regex("\\{[^{}]*\"id\": *\"7\"[^{}]*\\}").Match(catalogue);
+        File.WriteAllText(Catalogue, catalogue.Insert(item.Index, item.Value.Replace("\"7\"", "\"26\"").Replace("Star Map", "Late Comet") + ","));
     }
 
     public void Dispose() { app.StopAsync().Wait(5000); }

@@ -167,7 +167,6 @@ public class HomeTests
         Assert.EndsWith("DeepReef-3d.mp4", Display.Current);
         Lib.Do("click Card(Clone)/ActionButton");
         Assert.Null(Display.Current);
-        Assert.Contains("screen saver", Display.History);
 
         Lib.Do("type Header/SearchField skull");
         Lib.Until(() => Cards() == 1);

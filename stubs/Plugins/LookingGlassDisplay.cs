@@ -1,6 +1,5 @@
 // Stand-in for the Looking Glass display (the holographic screen and its renderer, not here):
 // records what LGRendererManager shows and prints each change.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace HoloPlay
@@ -9,13 +8,12 @@ namespace HoloPlay
     {
         public static string Current { get; private set; }   // the path shown; null = the screen saver
         public static bool Hidden { get; private set; }
-        public static readonly List<string> History = new List<string>();   // every line printed
 
         // path null or empty: the screen saver
         public static void Show(string path)
         {
             if (string.IsNullOrEmpty(path)) path = null;
-            if (path == Current && History.Count > 0) return;
+            if (path == Current) return;
             Current = path;
             Print(path == null ? "screen saver" : "showing " + path);
         }
@@ -31,7 +29,6 @@ namespace HoloPlay
 
         static void Print(string what)
         {
-            History.Add(what);
             Debug.Log("[LookingGlass] " + what);
         }
     }

@@ -41,10 +41,10 @@ public static class SecurePlayerPrefs
         PlayerPrefs.Save();
     }
 
-    public static string GetString(string key, string defaultValue = "")
+    public static string GetString(string key)
     {
         string storedKey = StoredKey(key);
-        if (!PlayerPrefs.HasKey(storedKey)) return defaultValue;
+        if (!PlayerPrefs.HasKey(storedKey)) return "";
         try
         {
             byte[] all = Convert.FromBase64String(PlayerPrefs.GetString(storedKey));
@@ -56,7 +56,7 @@ public static class SecurePlayerPrefs
         }
         catch (Exception)
         {
-            return defaultValue; // written on another machine or by another user
+            return ""; // written on another machine or by another user
         }
     }
 

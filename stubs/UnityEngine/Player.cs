@@ -360,6 +360,7 @@ namespace UnityEngine
                 else if (c is Toggle toggle) line.Append(toggle.isOn ? " Toggle [x]" : " Toggle [ ]");
                 else if (c is Button button) line.Append(button.interactable ? " Button" : " Button (disabled)");
                 else if (c is Image image && image.sprite != null) line.Append(" Image <").Append(image.sprite.name).Append('>');
+                if (c is Image filled && filled.fillAmount < 1) line.Append(" fill ").Append(filled.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
                 else if (c is RawImage raw && raw.texture != null) line.Append(" RawImage <").Append(raw.texture.name).Append('>');
             }
             Print(line.ToString());

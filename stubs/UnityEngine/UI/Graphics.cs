@@ -9,7 +9,7 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount;
+        public float fillAmount = 1;
     }
 
     public class RawImage : Graphic
