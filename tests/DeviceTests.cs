@@ -112,6 +112,20 @@ public class DeviceTests
     }
 
     [Fact]
+    public void PortraitUpAndDownFollowTheScrollAndHomeScrollsBackToTheTop()
+    {
+        Lib.StartHome(server);
+        Lib.Do("resize 800 1280");
+        Lib.UntilShown("UpButton Button (disabled)");
+        var down = LayoutManager.GetMainCanvasBridge().downButton;
+        Lib.Until(() => { if (down.interactable) Lib.Do("click DownButton"); return !down.interactable; }, 60);
+        Assert.Contains("UpButton Button\n", Lib.Screen());
+        Lib.Do("click Footer/HomeButton");
+        Assert.Equal(0, ScrollY());
+        Lib.UntilShown("UpButton Button (disabled)");
+    }
+
+    [Fact]
     public void DeepLinkAsksTheServerForUnknownIDsAndTellsOfMissingOnes()
     {
         using (var own = new ServerFixture())

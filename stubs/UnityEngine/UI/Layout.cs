@@ -8,23 +8,34 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        Vector2 position = new Vector2(0, 1);
+        (Vector2, Vector2, Vector2) last;
 
+        // y from the content's position against the height it hides: 1 at the top, 0 at the bottom
         public Vector2 normalizedPosition
         {
-            get { return position; }
-            set
+            get
             {
-                if (position == value) return;
-                position = value;
-                onValueChanged.Invoke(value);
+                float hidden = content.rect.height - ((RectTransform)transform).rect.height;
+                return new Vector2(0, hidden > 0 ? 1 - content.anchoredPosition.y / hidden : 1);
             }
         }
 
         public float verticalNormalizedPosition
         {
-            get { return position.y; }
-            set { normalizedPosition = new Vector2(position.x, value); }
+            set
+            {
+                float hidden = content.rect.height - ((RectTransform)transform).rect.height;
+                content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1 - value) * System.Math.Max(hidden, 0));
+            }
+        }
+
+        // as Unity's LateUpdate: raised once the content has moved or either height has changed
+        void Update()
+        {
+            var now = (content.anchoredPosition, content.sizeDelta, ((RectTransform)transform).sizeDelta);
+            if (now == last) return;
+            last = now;
+            onValueChanged.Invoke(normalizedPosition);
         }
     }
 
