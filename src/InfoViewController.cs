@@ -10,7 +10,7 @@ public class InfoViewController : ViewController
     public Text titleText;
     public Text taglineText;
     public Text descriptionText;
-    public Button actionButton;
+    public CardBridge cardBridge;
     public Button copyLinkButton;
     public Button[] shareButtons = new Button[0];
 
@@ -50,20 +50,22 @@ public class InfoViewController : ViewController
             descriptionText.text = browserItem.description;
         }
 
-        if (actionButton != null)
+        if (cardBridge != null)
         {
             bool isProgram = browserItem.contentType == "program";
-            actionButton.onClick.AddListener(() =>
+            cardBridge.actionButton.onClick.AddListener(() =>
             {
                 if (isProgram)
                 {
-                    LayoutManager.instance.OnInteractiveAction(id);
+                    LayoutManager.instance.OnInteractiveAction(id, cardBridge);
                 }
                 else
                 {
                     LayoutManager.instance.OnStaticAction(id);
+                    LayoutManager.UpdateStaticUI(id, cardBridge);
                 }
             });
+            cardBridge.bookmarkButton.onClick.AddListener(() => { LayoutManager.instance.OnBookmark(id); LayoutManager.UpdateBookmarkUI(id, cardBridge); });
         }
 
         string shareableLink = browserItem.shareableLink;
@@ -82,6 +84,27 @@ public class InfoViewController : ViewController
                 shareButtons[i].onClick.AddListener(() => { LayoutManager.ShareID = id; AnalyticsManager.LogEvent(AnalyticsManager.AnalyticEvent.ContentShared); LayoutManager.ShareID = null; });
             }
         }
+    }
+
+    // once the view is on the stack, as the card's state depends on the current view
+    void Start()
+    {
+        BrowserItem browserItem = BrowserItemManager.GetBrowserItemByID(id);
+        if (browserItem == null || cardBridge == null)
+        {
+            return;
+        }
+
+        if (browserItem.contentType == "program")
+        {
+            LayoutManager.UpdateInteractiveUI(id, cardBridge);
+        }
+        else
+        {
+            LayoutManager.UpdateStaticUI(id, cardBridge);
+        }
+        LayoutManager.UpdateBookmarkUI(id, cardBridge);
+        LayoutManager.UpdateCompatibleUI(cardBridge, id);
     }
 
     void OnDestroy()

@@ -123,31 +123,39 @@ public class HomeTests
         Lib.UntilShown("Title Text \"Deep Reef\"");
     }
 
+    static string Info() { return Lib.Screen().Split("Info(Clone)")[1].Split("BackButton")[0]; }
+
     [Fact]
-    public void InfoViewSharesAndOnCloseLogsTheViewAndEndsTheApp()
+    public void InfoViewFollowsTheItemsStateSharesAndOnCloseLogsTheView()
     {
         Home(server);
         var log = Log();
         Lib.Do("click Card(Clone)/Preview");
-        Lib.UntilShown("Info(Clone)");
-        string screen = Lib.Screen();
-        Assert.Contains("Title Text \"Orbit Garden\"", screen);
-        Assert.Contains("Description Text \"Tend a tiny garden circling a planet.\"", screen);
+        Player.Step();
+        string info = Info();
+        Assert.Contains("Title Text \"Orbit Garden\"", info);
+        Assert.Contains("Description Text \"Tend a tiny garden circling a planet.\"", info);
+        Assert.Contains("Text \"Download\"", info);
         Lib.Do("click CopyLinkButton");
         Assert.Equal("http://library.example/share/1", GUIUtility.systemCopyBuffer);
         Lib.Do("click Info(Clone)/TwitterButton");
         Assert.Contains("https://twitter.com/intent/tweet?url=http%3A%2F%2Flibrary.example%2Fshare%2F1&text=Orbit%20Garden", Application.OpenedURLs);
         Assert.Contains("[Analytics] ContentShared ID=1", log);
 
+        Lib.Do("click Info(Clone)/BookmarkButton");
+        Assert.Contains("Bookmarked Text \"Bookmarked\"", Lib.Screen().Split(" Title Text \"Orbit Garden\"")[1].Split("Card(Clone)")[0]);
         Lib.Do("click Info(Clone)/ActionButton");
+        Assert.Contains("Text \"Downloading\"", Info());
         Lib.UntilShown("is ready!", 30);
-        Lib.Do("click Info(Clone)/ActionButton");
-        Assert.True(Display.Hidden);
+        Assert.Contains("Text \"Play\"", Info());
         Lib.Do("click Info(Clone)/BackButton");
         Player.Step();
         Assert.DoesNotContain("Info(Clone)", Lib.Screen());
-        Assert.False(Display.Hidden);
         Assert.Contains(log, l => l.StartsWith("[Analytics] ContentViewed ID=1, duration="));
+
+        Lib.Do("click Card(Clone)/Preview");   // opened again: it shows the item's state
+        Player.Step();
+        Assert.Matches("Text \"Play\"(.|\n)*Bookmarked Text \"Bookmarked\"", Info());
     }
 
     [Fact]

@@ -72,12 +72,7 @@ public static class Prefabs
         card.taglineText = UIBuilder.Txt(t, "Tagline", "");
         card.newTagObject = UIBuilder.Txt(t, "NewTag", "NEW").gameObject;
         card.newTagObject.SetActive(false);
-        card.compatibleContainter = UIBuilder.Obj(t, "Compatible");
-        Transform logos = UIBuilder.Obj(card.compatibleContainter.transform, "TechLogoContainer").transform;
-        foreach (string logo in new string[] { "Leap", "ONLY", "OSX", "Win", "Linux" })
-        {
-            UIBuilder.Txt(logos, logo, logo);
-        }
+        CompatibleLogos(card);
 
         if (portrait)
         {
@@ -85,13 +80,7 @@ public static class Prefabs
         }
 
         card.descriptionText = UIBuilder.Txt(t, "Description", "");
-        card.actionButton = UIBuilder.Btn(t, "ActionButton", "Download");
-        card.progressBarImage = UIBuilder.Add<Image>(card.actionButton.transform, "ProgressBar");
-        card.progressBarImage.gameObject.SetActive(false);
-        card.bookmarkButton = UIBuilder.Btn(t, "BookmarkButton", null);
-        card.bookmarkActiveRootObject = UIBuilder.Txt(card.bookmarkButton.transform, "Bookmarked", "Bookmarked").gameObject;
-        card.bookmarkInactiveRootObject = UIBuilder.Txt(card.bookmarkButton.transform, "Bookmark", "Bookmark").gameObject;
-        card.bookmarkHintText = UIBuilder.Txt(card.bookmarkButton.transform, "Hint", "");
+        ActionAndBookmark(card);
         card.updateButton = UIBuilder.Btn(t, "UpdateButton", "Update");
         card.updateButton.gameObject.SetActive(false);
 
@@ -105,6 +94,28 @@ public static class Prefabs
             UIBuilder.Btn(share.transform, "RedditButton", "Reddit"),
         };
         return card.gameObject;
+    }
+
+    // The parts of a card that LayoutManager updates, shared by the grid's cards and the Info view's
+    static void CompatibleLogos(CardBridge card)
+    {
+        card.compatibleContainter = UIBuilder.Obj(card.transform, "Compatible");
+        Transform logos = UIBuilder.Obj(card.compatibleContainter.transform, "TechLogoContainer").transform;
+        foreach (string logo in new string[] { "Leap", "ONLY", "OSX", "Win", "Linux" })
+        {
+            UIBuilder.Txt(logos, logo, logo);
+        }
+    }
+
+    static void ActionAndBookmark(CardBridge card)
+    {
+        card.actionButton = UIBuilder.Btn(card.transform, "ActionButton", "Download");
+        card.progressBarImage = UIBuilder.Add<Image>(card.actionButton.transform, "ProgressBar");
+        card.progressBarImage.gameObject.SetActive(false);
+        card.bookmarkButton = UIBuilder.Btn(card.transform, "BookmarkButton", null);
+        card.bookmarkActiveRootObject = UIBuilder.Txt(card.bookmarkButton.transform, "Bookmarked", "Bookmarked").gameObject;
+        card.bookmarkInactiveRootObject = UIBuilder.Txt(card.bookmarkButton.transform, "Bookmark", "Bookmark").gameObject;
+        card.bookmarkHintText = UIBuilder.Txt(card.bookmarkButton.transform, "Hint", "");
     }
 
     public static GameObject Message(MessageManager.MessageType type)
@@ -182,7 +193,9 @@ public static class Prefabs
                 info.titleText = title;
                 info.taglineText = UIBuilder.Txt(t, "Tagline", "");
                 info.descriptionText = UIBuilder.Txt(t, "Description", "");
-                info.actionButton = UIBuilder.Btn(t, "ActionButton", "Play");
+                info.cardBridge = view.AddComponent<CardBridge>();
+                CompatibleLogos(info.cardBridge);
+                ActionAndBookmark(info.cardBridge);
                 info.copyLinkButton = UIBuilder.Btn(t, "CopyLinkButton", "Copy link");
                 info.shareButtons = new Button[]
                 {
