@@ -1033,7 +1033,10 @@ public class LayoutManager : Singleton<LayoutManager>
             {
                 if (runningProcesses[id].Responding)
                 {
-                    runningProcesses[id].CloseMainWindow();
+                    if (!runningProcesses[id].CloseMainWindow())
+                    {
+                        runningProcesses[id].Kill();
+                    }
                 }
                 else
                 {

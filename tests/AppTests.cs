@@ -143,4 +143,28 @@ public class AppTests
         Lib.Until(() => DownloadManager.GetVerified("2-2d"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(server.DataDir, "media", "2", "CubeStack-2d.png")), File.ReadAllBytes(png));
     }
+
+    [Fact]
+    public void ClosingItsInfoViewEndsARunningAppUnlessTheSettingIsOff()
+    {
+        string data = Home(server);
+        Lib.Do(Action);
+        Lib.UntilShown("<i>Orbit Garden</i> is ready!");
+        File.WriteAllText(App(data), "#!/bin/sh\nexec sleep 60\n");   // an app that runs until it is ended
+        Lib.Do(Action);   // launches it and opens its Info view
+        Process app = Running("1");
+        Assert.False(app.HasExited);
+        Lib.Do("click Info(Clone)/BackButton");
+        Player.Step();
+        Assert.True(app.WaitForExit(5000));
+        Assert.False(HoloPlay.Display.Hidden);
+
+        LayoutManager.SetKillAppOnInfoClose(false);
+        Lib.Do(Action);
+        app = Running("1");
+        Lib.Do("click Info(Clone)/BackButton");
+        Player.Step(2);
+        Assert.False(app.WaitForExit(500));
+        app.Kill();
+    }
 }
