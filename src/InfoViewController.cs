@@ -6,6 +6,7 @@ using UnityEngine.UI;
 public class InfoViewController : ViewController
 {
     public static string BrowserItemID;
+    static InfoViewController shown;   // the latest one: a resize builds the next one before this one goes
 
     public Text titleText;
     public Text taglineText;
@@ -29,13 +30,17 @@ public class InfoViewController : ViewController
     void Awake()
     {
         id = BrowserItemID;
+        shown = this;
         BrowserItem browserItem = BrowserItemManager.GetBrowserItemByID(id);
         if (browserItem == null)
         {
             return;
         }
 
-        LayoutManager.ContentViewBeginTimes[id] = Time.time;
+        if (!LayoutManager.ContentViewBeginTimes.ContainsKey(id))   // kept through a rebuild
+        {
+            LayoutManager.ContentViewBeginTimes[id] = Time.time;
+        }
 
         if (titleText != null)
         {
@@ -109,6 +114,11 @@ public class InfoViewController : ViewController
 
     void OnDestroy()
     {
+        if (shown != this && shown.id == id)   // rebuilt for the other orientation, not closed
+        {
+            return;
+        }
+
         float beginTime;
         if (string.IsNullOrEmpty(id) || !LayoutManager.ContentViewBeginTimes.TryGetValue(id, out beginTime))
         {

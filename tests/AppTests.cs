@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -145,21 +146,30 @@ public class AppTests
     }
 
     [Fact]
-    public void ClosingItsInfoViewEndsARunningAppUnlessTheSettingIsOff()
+    public void ClosingItsInfoViewEndsARunningAppUnlessTheSettingIsOffAndAResizeIsNoClose()
     {
         string data = Home(server);
+        var viewed = new List<string>();
+        Application.logMessageReceived += (c, s, t) => { if (c.StartsWith("[Analytics] ContentViewed")) viewed.Add(c); };
         Lib.Do(Action);
         Lib.UntilShown("<i>Orbit Garden</i> is ready!");
         File.WriteAllText(App(data), "#!/bin/sh\nexec sleep 60\n");   // an app that runs until it is ended
         Lib.Do(Action);   // launches it and opens its Info view
         Process app = Running("1");
+        Lib.Do("wait 1");
+        Lib.Do("resize 600 1000");
+        Lib.Do("wait 1");
+        Assert.Empty(viewed);
         Assert.False(app.HasExited);
-        Lib.Do("click Info(Clone)/BackButton");
+        Lib.Do("click \"Info Portrait(Clone)/BackButton\"");
         Player.Step();
         Assert.True(app.WaitForExit(5000));
         Assert.False(HoloPlay.Display.Hidden);
+        Assert.True(float.Parse(Assert.Single(viewed).Split("duration=")[1], CultureInfo.InvariantCulture) > 1.5);   // 1 s before the resize, 1 s after
 
         LayoutManager.SetKillAppOnInfoClose(false);
+        Lib.Do("resize 1080 810");
+        Lib.UntilShown("Card(Clone)");
         Lib.Do(Action);
         app = Running("1");
         Lib.Do("click Info(Clone)/BackButton");
