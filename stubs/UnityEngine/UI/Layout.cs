@@ -10,23 +10,18 @@ namespace UnityEngine.UI
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         (Vector2, Vector2, Vector2) last;
 
+        // the content's height that this rect does not show
+        float hiddenHeight { get { return content.rect.height - ((RectTransform)transform).rect.height; } }
+
         // y from the content's position against the height it hides: 1 at the top, 0 at the bottom
         public Vector2 normalizedPosition
         {
-            get
-            {
-                float hidden = content.rect.height - ((RectTransform)transform).rect.height;
-                return new Vector2(0, hidden > 0 ? 1 - content.anchoredPosition.y / hidden : 1);
-            }
+            get { return new Vector2(0, hiddenHeight > 0 ? 1 - content.anchoredPosition.y / hiddenHeight : 1); }
         }
 
         public float verticalNormalizedPosition
         {
-            set
-            {
-                float hidden = content.rect.height - ((RectTransform)transform).rect.height;
-                content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1 - value) * System.Math.Max(hidden, 0));
-            }
+            set { content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1 - value) * System.Math.Max(hiddenHeight, 0)); }
         }
 
         // as Unity's LateUpdate: raised once the content has moved or either height has changed
