@@ -33,6 +33,7 @@ public class StartTests
         {
             Assert.True(first.WaitFor("load main scene"), first.Output);
             Assert.True(ScreenShows(first, "Deep Reef"), first.Output);
+            Assert.Contains("[LookingGlass] screen saver", first.Output);   // what the display shows from the start
             using (var second = new LibraryProcess(server, data, "dranelix://lib/browseritem7"))
             {
                 Assert.True(second.Exited(), second.Output);

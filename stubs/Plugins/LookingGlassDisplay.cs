@@ -8,12 +8,14 @@ namespace HoloPlay
     {
         public static string Current { get; private set; }   // the path shown; null = the screen saver
         public static bool Hidden { get; private set; }
+        static bool started;   // the first Show prints what the display shows, the screen saver too
 
         // path null or empty: the screen saver
         public static void Show(string path)
         {
             if (string.IsNullOrEmpty(path)) path = null;
-            if (path == Current) return;
+            if (path == Current && started) return;
+            started = true;
             Current = path;
             Print(path == null ? "screen saver" : "showing " + path);
         }
