@@ -103,6 +103,14 @@ public class InfoViewController : ViewController
         if (browserItem.contentType == "program")
         {
             LayoutManager.UpdateInteractiveUI(id, cardBridge);
+
+            DownloadableItem downloadableItem = browserItem.GetPrimaryDownloadableItem();
+            float progress = downloadableItem != null ? downloadableItem.GetProgress() : 0;
+            if (progress > 0 && progress < 1)   // downloading: heard at its end, its bar filled, as the grid's card
+            {
+                LayoutManager.AddDownloadingItem(downloadableItem, cardBridge);
+                cardBridge.StartActionProgressUpdate(downloadableItem);
+            }
         }
         else
         {

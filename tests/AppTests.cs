@@ -70,6 +70,16 @@ public class AppTests
     }
 
     [Fact]
+    public void AnInfoViewOpenedDuringADownloadReadsPlayOnceItEnds()
+    {
+        Home(server);
+        Lib.Do(Action);
+        Lib.Do("click Card(Clone)/Preview");   // same frame: its Start sees the download in flight
+        Lib.UntilShown("<i>Orbit Garden</i> is ready!");
+        Assert.Contains("Text \"Play\"", Lib.Screen().Split("Info(Clone)")[1].Split("BackButton")[0]);
+    }
+
+    [Fact]
     public void ClickingWhileDownloadingCancelsAndLeavesNothingBehind()
     {
         string data = Home(server);
