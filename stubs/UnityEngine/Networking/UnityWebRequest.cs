@@ -25,12 +25,13 @@ namespace UnityEngine.Networking
         volatile bool done, aborted;
         volatile bool networkError, httpError;
         volatile string errorText;
+        int sentFrame;
 
         public DownloadHandler downloadHandler { get; set; }
         public int timeout { get; set; }
         public long responseCode { get; private set; } = -1;
 
-        public bool isDone { get { return done; } }
+        public bool isDone { get { return done && Time.frameCount > sentFrame; } }   // as in Unity: not in the frame that sent it
         public bool isNetworkError { get { return networkError; } }
         public bool isHttpError { get { return httpError; } }
         public string error { get { return errorText; } }
@@ -100,6 +101,7 @@ namespace UnityEngine.Networking
             if (timeout > 0)
                 cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             HttpClient client = GetClient();
+            sentFrame = Time.frameCount;
             Task.Run(() => Run(client, cancel.Token));
             return operation;
         }
