@@ -116,6 +116,12 @@ public class LGRendererManager : Singleton<LGRendererManager>
             item.OnDownloaded += (downloadedPath) => { LGTexture2D current; if (images.TryGetValue(path, out current)) current.Load(path); };
         }
 
+        // in flight for another copy of the item, whose end this one does not hear: load it once it is there
+        if (!File.Exists(path) && DownloadManager.IsDownloading(item.itemFile) && instance)
+        {
+            instance.StartCoroutine(instance.DoLoadWhenDownloaded(item.itemFile, path));
+        }
+
         // only previews download by themselves (a banner image does not): fetch what is missing
         if (!File.Exists(path) && !DownloadManager.IsDownloading(item.itemFile) && !item.Download())
         {
@@ -179,6 +185,20 @@ public class LGRendererManager : Singleton<LGRendererManager>
         }
 
         HoloPlay.Display.Show(path);
+    }
+
+    IEnumerator DoLoadWhenDownloaded(string url, string path)
+    {
+        while (DownloadManager.IsDownloading(url))
+        {
+            yield return null;
+        }
+
+        LGTexture2D image;
+        if (images.TryGetValue(path, out image))
+        {
+            image.Load(path);
+        }
     }
 
     IEnumerator DoReloadCalibration()

@@ -153,4 +153,21 @@ public class DeviceTests
         LayoutManager.Clear(0);
         Assert.Null(HoloPlay.Display.Current);
     }
+
+    // An answer's items fetch their previews as they arrive, also a copy that a known item keeps out:
+    // the known item's image loads when that copy's download ends.
+    [Fact]
+    public void APreviewFetchedForAnotherCopyOfItsItemShowsOnceThere()
+    {
+        Lib.StartHome(server);
+        Lib.Until(DeviceManager.GetIsInternetConnected);
+        DownloadableItem preview = BrowserItemManager.GetBrowserItemByID("1").GetDownloadableItemByPlatformType("2D Preview");
+        Lib.Until(() => File.Exists(preview.GetPath(false)));
+        LGRendererManager.ClearPreview(preview);
+        File.Delete(preview.GetPath(false));
+        string json = JsonUtility.ToJson(preview);
+        JsonUtility.FromJson<DownloadableItem>(json);   // the copy that fetches it
+        LGTexture2D image = LGRendererManager.GetImage(JsonUtility.FromJson<DownloadableItem>(json));
+        Lib.Until(() => image.texture.name == "OrbitGarden-2d.png");
+    }
 }
