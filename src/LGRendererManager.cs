@@ -113,17 +113,19 @@ public class LGRendererManager : Singleton<LGRendererManager>
         // an item that comes back from the server is a new object: each one reloads the image when it downloads
         if (watchedItems.Add(item))
         {
-            item.OnDownloaded += (downloadedPath) => { LGTexture2D current; if (images.TryGetValue(path, out current)) current.Load(path); };
+            item.OnDownloaded += (downloadedPath) => { Reload(path); };
         }
 
-        // in flight for another copy of the item, whose end this one does not hear: load it once it is there
-        if (!File.Exists(path) && DownloadManager.IsDownloading(item.itemFile) && instance)
+        // in flight, maybe for another copy of the item, whose end this one does not hear: load it once it is there
+        if (!File.Exists(path) && DownloadManager.IsDownloading(item.itemFile))
         {
-            instance.StartCoroutine(instance.DoLoadWhenDownloaded(item.itemFile, path));
+            if (instance)
+            {
+                instance.StartCoroutine(instance.DoLoadWhenDownloaded(item.itemFile, path));
+            }
         }
-
         // only previews download by themselves (a banner image does not): fetch what is missing
-        if (!File.Exists(path) && !DownloadManager.IsDownloading(item.itemFile) && !item.Download())
+        else if (!File.Exists(path) && !item.Download())
         {
             // not online yet (reachability unverified): fetch it once the internet is there
             DeviceManager.InternetConnectionStatusChanged retry = null;
@@ -194,6 +196,12 @@ public class LGRendererManager : Singleton<LGRendererManager>
             yield return null;
         }
 
+        Reload(path);
+    }
+
+    // the image of the path, if it is still kept, from its file
+    static void Reload(string path)
+    {
         LGTexture2D image;
         if (images.TryGetValue(path, out image))
         {
