@@ -222,6 +222,10 @@ public class HomeViewController : ViewController, IHoverable
                         downloadableItem = browserItem.GetDownloadableItemByPlatformType("Banner Image");
                         if (downloadableItem != null)
                         {
+                            if (bannerBannerTextures[i] != null)
+                            {
+                                bannerBannerTextures[i].OnTextureUpdated -= OnBannerTextureUpdated;
+                            }
                             bannerBannerTextures[i] = LGRendererManager.GetImage(downloadableItem);
                             if (bannerBannerTextures[i] != null)
                             {

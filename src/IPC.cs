@@ -38,6 +38,7 @@ public static class IPC
         if (watcher != null)
         {
             watcher.EnableRaisingEvents = false;
+            watcher.Dispose();
             watcher = null;
         }
     }
@@ -101,6 +102,7 @@ public static class IPC
         singleInstanceMutex = new Mutex(true, mutexName, out createdNew);
         if (!createdNew)
         {
+            singleInstanceMutex.Dispose();
             singleInstanceMutex = null;
         }
         return !createdNew;

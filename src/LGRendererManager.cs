@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class LGRendererManager : Singleton<LGRendererManager>
@@ -47,7 +48,7 @@ public class LGRendererManager : Singleton<LGRendererManager>
 
     private static CalibrationResponse calibrationResponse;
     private static Dictionary<string, LGTexture2D> images = new Dictionary<string, LGTexture2D>();
-    private static HashSet<DownloadableItem> watchedItems = new HashSet<DownloadableItem>();
+    private static ConditionalWeakTable<DownloadableItem, object> watchedItems = new ConditionalWeakTable<DownloadableItem, object>();
     // the path playing at each priority
     private SortedDictionary<int, string> playing = new SortedDictionary<int, string>();
 
@@ -111,7 +112,7 @@ public class LGRendererManager : Singleton<LGRendererManager>
         }
 
         // an item that comes back from the server is a new object: each one reloads the image when it downloads
-        if (watchedItems.Add(item))
+        if (watchedItems.TryAdd(item, null))
         {
             item.OnDownloaded += (downloadedPath) => { Reload(path); };
         }

@@ -988,6 +988,7 @@ public class LayoutManager : Singleton<LayoutManager>
                                 {
                                     AddDownloadingItem(preview2DDownloadableItem, cardBridge);
                                     cardBridge.StartActionProgressUpdate(preview2DDownloadableItem);
+                                    preview2DDownloadableItem.OnDownloaded -= OnApplicationDownloaded;
                                     preview2DDownloadableItem.OnDownloaded += OnApplicationDownloaded;
                                 }
                             }
@@ -1083,6 +1084,7 @@ public class LayoutManager : Singleton<LayoutManager>
                     FocusUtility.ShowWindowByName(lBrowserItem.window_name);
                 }
             }
+            lRunningProcess.Dispose();
         }
     }
     private bool internalIsProcessConfigurationWindowVisible(String id)
@@ -1620,6 +1622,7 @@ public class LayoutManager : Singleton<LayoutManager>
                 }
                 yield return null;
             }
+            Destroy(testTexture);
         }
 
         if (CollectionManager.HasUpdateItem(id))
@@ -1869,6 +1872,7 @@ public class LayoutManager : Singleton<LayoutManager>
             if (triesLeft > 0)
             {
                 StartCoroutine(WaitForHomeViewLoaded(triesLeft));
+                yield break;
             }
         }
         else

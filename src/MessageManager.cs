@@ -70,7 +70,7 @@ public class MessageManager : Singleton<MessageManager>
             PlayerPrefs.DeleteKey("DoNotRemind");
         }
 
-        if (!AccountsManager.IsLoggedIn() && !PlayerPrefs.HasKey("DoNotRemind"))
+        if (!AccountsManager.IsLoggedIn() && PlayerPrefs.GetInt("DoNotRemind") == 0)
         {
             internalSetRemindLater();
         }

@@ -16,6 +16,10 @@ public class OnScreenKeyboard
 
         if (activeField != inputField)
         {
+            if (activeField != null)
+            {
+                activeField.onEndEdit.RemoveListener(OnEndEdit);
+            }
             inputField.onEndEdit.AddListener(OnEndEdit);
         }
         activeField = inputField;

@@ -91,11 +91,11 @@ public class SearchViewController : ViewController {
         }
 
         if (titleText) {
-            titleText.text = "Showing results for: " + term;
+            titleText.text = string.IsNullOrEmpty(term) ? "What would you like to search for?" : "Showing results for: " + term;
         }
 
         if (subtitleRootObject != null) {
-            subtitleRootObject.SetActive(true);
+            subtitleRootObject.SetActive(!string.IsNullOrEmpty(term));
         }
 
         if (string.IsNullOrEmpty(term)) {

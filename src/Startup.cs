@@ -35,6 +35,7 @@ public class Startup : MonoBehaviour {
 		if (debugCanvas != null) {
 			debugCanvas.SetActive(on);
 			if (on) {
+				Application.logMessageReceived -= HandleLog;
 				Application.logMessageReceived += HandleLog;
 			} else {
 				Application.logMessageReceived -= HandleLog;

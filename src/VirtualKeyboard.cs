@@ -38,7 +38,7 @@ public class VirtualKeyboard
         if(!IsTouchKeyboardOpen())
         {
             HideTouchKeyboard(); // fix for charms bar half open state
-            ExternalCall("C:\\Program Files\\Common Files\\Microsoft Shared\\ink\\tabtip.exe");
+            ExternalCall("C:\\Program Files\\Common Files\\Microsoft Shared\\ink\\tabtip.exe").Dispose();
         }
         
     }
@@ -70,10 +70,10 @@ public class VirtualKeyboard
 
     public static void RepositionOnScreenKeyboard(Rect rect)
     {
-        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowLeft /t REG_DWORD /d " + (int)rect.x + " /f", true);
-        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowTop /t REG_DWORD /d " + (int)rect.y + " /f", true);
-        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowWidth /t REG_DWORD /d " + (int)rect.width + " /f", true);
-        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowHeight /t REG_DWORD /d " + (int)rect.height + " /f", true);
+        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowLeft /t REG_DWORD /d " + (int)rect.x + " /f", true).Dispose();
+        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowTop /t REG_DWORD /d " + (int)rect.y + " /f", true).Dispose();
+        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowWidth /t REG_DWORD /d " + (int)rect.width + " /f", true).Dispose();
+        ExternalCall("REG", "ADD HKCU\\Software\\Microsoft\\Osk /v WindowHeight /t REG_DWORD /d " + (int)rect.height + " /f", true).Dispose();
     }
     #endregion
     
