@@ -74,7 +74,7 @@ public class AccountsManager : Singleton<AccountsManager> {
 		get; private set;
 	}
 
-	public const string Domain = "http://api.studio.example";
+	public const string Domain = "https://api.studio.example";
 
 	[SerializeField] Texture2D defaultProfilePic;
 	public static Texture2D DefaultProfilePic = null;
@@ -360,6 +360,7 @@ public class AccountsManager : Singleton<AccountsManager> {
 
 	void OnHandleProfileServerResponse(Status status) {
 		OnRequestProfileServerResponded -= OnHandleProfileServerResponse;
+		isUpdating = status == Status.success;
 
 		if (status == Status.success)
 			internalRequestProfilePic();
@@ -468,7 +469,7 @@ public class AccountsManager : Singleton<AccountsManager> {
 			www.downloadHandler = new DownloadHandlerFile(account.profilePicPath);
 			yield return www.SendWebRequest();
 			if (www.isNetworkError || www.isHttpError) {
-				Debug.Log(www.error + "\t" + www.downloadHandler.text);
+				Debug.Log(www.error);
 				account.profilePicPath = string.Empty;
 				if (OnRequestProfilePicServerResponded != null)
 					OnRequestProfilePicServerResponded(Status.none);
@@ -505,7 +506,7 @@ public class AccountsManager : Singleton<AccountsManager> {
 		}
 	}
 	IEnumerator DoCheckVerification(string username) {
-		string url = Domain + "/accounts/confirmed/?username=" + username;
+		string url = Domain + "/accounts/confirmed/?username=" + WWW.EscapeURL(username);
 
 		using (UnityWebRequest www = UnityWebRequest.Get(url)) {
 			SetTokens(www, true);
@@ -774,9 +775,10 @@ public class AccountsManager : Singleton<AccountsManager> {
 		if (waitTime > 0)
 			yield return new WaitForSeconds(waitTime);
 
-		ProfilePicTexture = new Texture2D(2, 2);
 		string profilePicPath = GetProfilePicPath();
 		if (File.Exists(profilePicPath)) {
+			if (ProfilePicTexture == defaultProfilePic)
+				ProfilePicTexture = new Texture2D(2, 2);
 			try {
 				ProfilePicTexture.LoadImage (File.ReadAllBytes(profilePicPath));
 				if (ProfilePicTexture.width == 8 && ProfilePicTexture.height == 8) {

@@ -28,7 +28,7 @@ public class CacheManager : Singleton<CacheManager>
 	}
 	private void internalAddCacheItem(FileSystemInfo fileSystemInfo)
 	{
-		if (!File.Exists(fileSystemInfo.FullName))
+		if (!File.Exists(fileSystemInfo.FullName) && !Directory.Exists(fileSystemInfo.FullName))
 		{
 			return;
 		}
@@ -50,8 +50,15 @@ public class CacheManager : Singleton<CacheManager>
 	}
 	private void internalRemoveCacheItem(FileSystemInfo fileSystemInfo)
 	{
-		if (!File.Exists(fileSystemInfo.FullName))
+		if (!File.Exists(fileSystemInfo.FullName) && !Directory.Exists(fileSystemInfo.FullName))
 		{
+			// already gone from the disk: it leaves the cache all the same
+			CacheItem missingItem = cache.Find(item => item.fileSystemInfo.FullName == fileSystemInfo.FullName);
+			if (missingItem != null)
+			{
+				cache.Remove(missingItem);
+				currentSize -= missingItem.size;
+			}
 			return;
 		}
 
@@ -182,7 +189,7 @@ public class CacheItem : IComparable
 	#region ToString Methods
 	public override string ToString()
 	{
-		return JsonUtility.ToJson(this, true);
+		return fileSystemInfo.FullName + " (" + size + " bytes)";
 	}
 	// ********************************************************************************
 	//

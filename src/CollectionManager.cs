@@ -30,13 +30,25 @@ public class CollectionManager : Singleton<CollectionManager>
 		try
 		{
 			library = JsonUtility.FromJson<Library>(File.ReadAllText(libraryPath));
-			updates = JsonUtility.FromJson<Library>(File.ReadAllText(updatesPath));
-			blockedApps = JsonUtility.FromJson<Library>(File.ReadAllText(blockedsPath));
 		}
 		catch
 		{
 			library = new Library();
+		}
+		try
+		{
+			updates = JsonUtility.FromJson<Library>(File.ReadAllText(updatesPath));
+		}
+		catch
+		{
 			updates = new Library();
+		}
+		try
+		{
+			blockedApps = JsonUtility.FromJson<Library>(File.ReadAllText(blockedsPath));
+		}
+		catch
+		{
 			blockedApps = new Library();
 		}
 

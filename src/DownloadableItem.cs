@@ -221,6 +221,7 @@ public class DownloadableItem : ISerializationCallbackReceiver
             {
                 Delete();
                 Download();
+                return;
             }
         }
 

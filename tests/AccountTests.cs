@@ -53,6 +53,9 @@ public class AccountTests : IDisposable
         SignUp(user);
         Assert.Equal(Status.invalid_credentials, Ask(() => AccountsManager.LogIn(user, "wrong")));
         Assert.False(AccountsManager.IsLoggedIn());
+        Environment.SetEnvironmentVariable("LIBRARY_CERTIFICATE", null);   // a server that can't prove it is the accounts service gets no password
+        Assert.Equal(Status.none, Ask(() => AccountsManager.LogIn(user, "secret1")));
+        Environment.SetEnvironmentVariable("LIBRARY_CERTIFICATE", server.Certificate);
         LogIn(user, "secret1");
         Assert.Equal(user, AccountsManager.GetUsername());
 
@@ -74,6 +77,36 @@ public class AccountTests : IDisposable
         Assert.False(AccountsManager.IsLoggedIn());
         Lib.Start(server, data);
         Assert.False(AccountsManager.IsLoggedIn());
+    }
+
+    // A picture the server lost or a dropped connection: the profile's next request loads it all the same.
+    [Fact]
+    public void AProfileRequestThatFailedLetsTheNextOneLoad()
+    {
+        string data = Lib.Start(server), user = NewName();
+        Player.Step(10);
+        SignUp(user);
+        LogIn(user, "secret1");
+        Ask(() => Lib.Start(server, data), 2);   // logged in again at start
+        Player.Step(90);
+        Assert.Null(AccountsManager.ProfilePicTexture);   // no picture downloaded: the default one (none in the scene) stays
+
+        string pic = Path.Combine(data, "me.png");
+        File.WriteAllBytes(pic, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg=="));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile(null, null, pic, null)));
+        Lib.Until(() => AccountsManager.ProfilePicTexture != null && AccountsManager.ProfilePicTexture.width == 3);
+        File.Delete(Path.Combine(server.DataDir, "profile_pics", user + "_profile_pic.png"));
+        Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile("Second", null, null, null)));
+        Lib.Until(() => AccountsManager.GetProfilePicPath() == "");
+
+        var logs = new List<string>();
+        Application.logMessageReceived += (line, trace, type) => logs.Add(line);
+        Environment.SetEnvironmentVariable("LIBRARY_PROXY", "http://127.0.0.1:" + Lib.FreePort());
+        AccountsManager.RequestProfile();
+        Lib.Until(() => logs.Contains("Cannot connect to destination host\t"));
+        Environment.SetEnvironmentVariable("LIBRARY_PROXY", server.Url);
+        Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile("Third", null, null, null)));
+        Lib.Until(() => AccountsManager.ActiveProfile.display_name == "Third");
     }
 
     [Fact]
@@ -141,6 +174,7 @@ public class AccountTests : IDisposable
         Assert.False(CollectionManager.HasBlockedItem("5"));
         Assert.False(CollectionManager.HasBrowserItem("3"));
         Lib.Do("quit");
+        File.Delete(Path.Combine(data, "updates.txt"));   // one file lost: the others still load
 
         Lib.StartHome(server, data);
         Assert.True(CollectionManager.HasBlockedItem("6"));

@@ -16,7 +16,7 @@ using Xunit;
 // The server stand-in on a free loopback port with its own data folder and catalogue copy.
 public sealed class ServerFixture : IDisposable
 {
-    public readonly string Url, DataDir, Catalogue;
+    public readonly string Url, DataDir, Catalogue, Certificate;
     readonly WebApplication app;
 
     public ServerFixture()
@@ -26,6 +26,7 @@ public sealed class ServerFixture : IDisposable
         File.Copy(Path.Combine(AppContext.BaseDirectory, "catalogue.json"), Catalogue);
         Url = "http://127.0.0.1:" + Lib.FreePort();
         app = LibraryServer.Start(Url, DataDir, Catalogue);
+        Certificate = Path.Combine(DataDir, "certificate.pem");
     }
 
     // Item 26, "Late Comet" (a copy of item 7), added to the catalogue, which the server re-reads.
@@ -68,6 +69,7 @@ public static class Lib
         data = data ?? TempDir("data");
         Environment.SetEnvironmentVariable("LIBRARY_DATA_PATH", data);
         Environment.SetEnvironmentVariable("LIBRARY_PROXY", server != null ? server.Url : "http://127.0.0.1:" + FreePort());
+        Environment.SetEnvironmentVariable("LIBRARY_CERTIFICATE", server?.Certificate);
         foreach (string name in new[] { "isConnected", "isProWorkstation" })
             typeof(DeviceManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         foreach (string name in new[] { "lastUpdateIndex", "lastReminderIndex" })
@@ -109,6 +111,7 @@ public sealed class LibraryProcess : IDisposable
         foreach (string arg in args) info.ArgumentList.Add(arg);
         info.Environment["LIBRARY_DATA_PATH"] = data;
         info.Environment["LIBRARY_PROXY"] = server.Url;
+        info.Environment["LIBRARY_CERTIFICATE"] = server.Certificate;
         process = Process.Start(info);
         process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         process.BeginOutputReadLine();

@@ -51,7 +51,7 @@ public class VersionTests
     }
 
     [Fact]
-    public void TheCacheDeletesItsLeastRecentlyUsedFileAndRemovesByFullName()
+    public void TheCacheDeletesItsLeastRecentlyUsedItemAndRemovesByFullName()
     {
         Lib.Start(server);
         string dir = Lib.TempDir("cache");
@@ -63,10 +63,20 @@ public class VersionTests
             File.SetLastAccessTime(files[i], new DateTime(2026, 1, 3 - i));   // f2 least recently used
             CacheManager.AddCacheItem(new FileInfo(files[i]));
         }
+        string folder = Path.Combine(dir, "d");   // a folder, used before them all
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "x"), "x");
+        CacheManager.AddCacheItem(new DirectoryInfo(folder));
+        Directory.SetLastAccessTime(folder, new DateTime(2025, 12, 31));
         CacheManager.DeleteTopCacheItem();
-        Assert.Equal(new[] { true, true, false }, Array.ConvertAll(files, File.Exists));
+        Assert.False(Directory.Exists(folder));
+        Assert.Equal(new[] { true, true, true }, Array.ConvertAll(files, File.Exists));
+        File.Delete(files[2]);   // deleted outside the cache: it leaves, and the next one goes
+        CacheManager.DeleteTopCacheItem();
+        CacheManager.DeleteTopCacheItem();
+        Assert.Equal(new[] { true, false, false }, Array.ConvertAll(files, File.Exists));
         CacheManager.RemoveCacheItem(new FileInfo(Path.Combine(dir, ".", "f0")));
-        Assert.Equal(new[] { false, true, false }, Array.ConvertAll(files, File.Exists));
+        Assert.False(File.Exists(files[0]));
         string other = Path.Combine(dir, "other");
         File.WriteAllText(other, "x");
         CacheManager.RemoveCacheItem(new FileInfo(other));

@@ -1,11 +1,14 @@
 // Stand-in for the content library, accounts and update servers the Library talks to (the real services are not here).
-// Routes by path only (requests arrive through the proxy setting in absolute form); catalogue.json beside it is its data.
+// Routes by path only (requests arrive through the proxy setting in absolute form, https ones through Tunnel.cs);
+// catalogue.json beside it is its data.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -40,7 +43,10 @@ public static class LibraryServer
         if (string.IsNullOrEmpty(cataloguePath)) cataloguePath = Path.Combine(AppContext.BaseDirectory, "catalogue.json");
         Directory.CreateDirectory(dataDir);
         WebApplicationBuilder builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
-        builder.WebHost.UseKestrelCore().UseUrls(url);
+        X509Certificate2 certificate = Tunnel.MakeCertificate(dataDir);
+        Uri uri = new Uri(url);
+        builder.WebHost.UseKestrelCore().ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Parse(uri.Host), uri.Port,
+            listen => listen.Use(next => connection => Tunnel.Run(connection, next, certificate))));
         builder.Services.AddRoutingCore();
         WebApplication app = builder.Build();
         app.Use(async (ctx, next) => {

@@ -1,10 +1,13 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest (the engine is not here): handed on to HttpClient,
 // cookies off (the code sets the Cookie header itself), through the proxy named by LIBRARY_PROXY when it is set.
+// https: the system's roots, and the certificate in the file named by LIBRARY_CERTIFICATE (the server stand-in's) when set.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -124,22 +127,39 @@ namespace UnityEngine.Networking
                 downloadHandler.Dispose();
         }
 
-        // The setting is read when a request is sent.
+        // The settings are read when a request is sent.
         static HttpClient GetClient()
         {
             string proxy = Environment.GetEnvironmentVariable("LIBRARY_PROXY") ?? "";
+            string certificate = Environment.GetEnvironmentVariable("LIBRARY_CERTIFICATE") ?? "";
             lock (clients)
             {
                 HttpClient client;
-                if (!clients.TryGetValue(proxy, out client))
+                if (!clients.TryGetValue(proxy + "|" + certificate, out client))
                 {
                     HttpClientHandler handler = new HttpClientHandler { UseCookies = false, UseProxy = proxy != "" };
                     if (proxy != "")
                         handler.Proxy = new WebProxy(proxy);
+                    if (certificate != "")
+                        handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => Trusted(cert, errors, certificate);
                     client = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
-                    clients[proxy] = client;
+                    clients[proxy + "|" + certificate] = client;
                 }
                 return client;
+            }
+        }
+
+        // Trusted by the system, or chained to the setting's certificate; the name must match either way.
+        static bool Trusted(X509Certificate2 cert, SslPolicyErrors errors, string certificate)
+        {
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors)
+                return errors == SslPolicyErrors.None;
+            using (X509Chain chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                chain.ChainPolicy.CustomTrustStore.Add(X509Certificate2.CreateFromPem(System.IO.File.ReadAllText(certificate)));
+                return chain.Build(cert);
             }
         }
 
