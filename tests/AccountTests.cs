@@ -31,6 +31,8 @@ public class AccountTests : IDisposable
         return answers[0];
     }
 
+    static readonly byte[] Png3x2 = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg==");
+
     static string NewName() { return "u" + Guid.NewGuid().ToString("N").Substring(0, 10); }
 
     // Logs in (its answer and the collection's), then waits for the profile.
@@ -60,7 +62,7 @@ public class AccountTests : IDisposable
         Assert.Equal(user, AccountsManager.GetUsername());
 
         string pic = Path.Combine(data, "me.png");
-        File.WriteAllBytes(pic, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg=="));
+        File.WriteAllBytes(pic, Png3x2);
         Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile("Me Myself", null, pic, "hi")));
         Lib.Until(() => AccountsManager.ProfilePicTexture != null && AccountsManager.ProfilePicTexture.width == 3);
         Assert.Equal("Me Myself", AccountsManager.ActiveProfile.display_name);
@@ -92,7 +94,7 @@ public class AccountTests : IDisposable
         Assert.Null(AccountsManager.ProfilePicTexture);   // no picture downloaded: the default one (none in the scene) stays
 
         string pic = Path.Combine(data, "me.png");
-        File.WriteAllBytes(pic, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg=="));
+        File.WriteAllBytes(pic, Png3x2);
         Assert.Equal(Status.success, Ask(() => AccountsManager.UpdateProfile(null, null, pic, null)));
         Lib.Until(() => AccountsManager.ProfilePicTexture != null && AccountsManager.ProfilePicTexture.width == 3);
         File.Delete(Path.Combine(server.DataDir, "profile_pics", user + "_profile_pic.png"));
