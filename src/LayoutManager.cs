@@ -87,12 +87,12 @@ public class LayoutManager : Singleton<LayoutManager>
         
         SetActiveNavigationBarItem(ViewManager.ViewType.Invalid);
 
-        DeviceManager.OnLookingGlassConnectionStatusChanged += MireVioConnectionChanged;
+        DeviceManager.OnLookingGlassConnectionStatusChanged += LookingGlassConnectionChanged;
     }
 
     void OnDestroy()
     {
-        DeviceManager.OnLookingGlassConnectionStatusChanged -= MireVioConnectionChanged;
+        DeviceManager.OnLookingGlassConnectionStatusChanged -= LookingGlassConnectionChanged;
     }
 
     void Update()
@@ -149,7 +149,7 @@ public class LayoutManager : Singleton<LayoutManager>
             LayoutManager.OnFocusChanged();
         }
     }
-    private void MireVioConnectionChanged(bool isConnected)
+    private void LookingGlassConnectionChanged(bool isConnected)
     {
         EvaluateShouldRender();
     }
