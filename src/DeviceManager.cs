@@ -225,7 +225,7 @@ public class DeviceManager : Singleton<DeviceManager>
     private static void SetIsProWorkstation(bool proWorkstation)
     {
         isProWorkstation = proWorkstation;
-        PlayerPrefs.SetInt(ProWorkstationKey, (int)(isProWorkstation.Value ? 1 : 0));
+        PlayerPrefs.SetInt(ProWorkstationKey, isProWorkstation.Value ? 1 : 0);
     }
 
     void LinkActivated(LinkActivation s) 
@@ -240,8 +240,7 @@ public class DeviceManager : Singleton<DeviceManager>
         if (payload.StartsWith(deepLinkURL))
         {
             // returns the id of the item
-            var subString = payload.Substring(deepLinkURL.Length);
-            return subString;
+            return payload.Substring(deepLinkURL.Length);
         }
         else
         {

@@ -599,10 +599,7 @@ public class LayoutManager : Singleton<LayoutManager>
 
     public static void AddDownloadingItem(DownloadableItem downloadableItem, CardBridge downloadingCardBridge)
     {
-        DownloadableItem param1 = downloadableItem;
-        List<CardBridge> param2 = new List<CardBridge>();
-        param2.Add(downloadingCardBridge);
-        AddDownloadingItem(param1, param2);
+        AddDownloadingItem(downloadableItem, new List<CardBridge> { downloadingCardBridge });
     }
     public static void AddDownloadingItem(DownloadableItem downloadableItem, List<CardBridge> downloadingCardBridges)
     {
@@ -893,16 +890,14 @@ public class LayoutManager : Singleton<LayoutManager>
                         
                         if (cardBridge.compatibleContainter != null)
                         {
-                            string copyBrowserItemID = browserItemIDs[i];
-                            UpdateCompatibleUI(cardBridge, copyBrowserItemID);
+                            UpdateCompatibleUI(cardBridge, browserItemIDs[i]);
                         }
 
                         if (cardBridge.cardButton)
                         {
                             string id = browserItem.id;
                             cardBridge.cardButton.onClick.AddListener(() => { OnInfoAreaTouch(id); });
-                            CardBridge contentCardBridge = cardBridge;
-                            cardBridge.cardButton.onClick.AddListener(() => { contentCardBridge.OnHoverExit(); });
+                            cardBridge.cardButton.onClick.AddListener(() => { cardBridge.OnHoverExit(); });
                         }
 
                         if (cardBridge.linkButton != null)
@@ -1481,8 +1476,7 @@ public class LayoutManager : Singleton<LayoutManager>
                     browserItem.SetIsNew(false);
                     for (int i = 0; i < cardBridges.Count; i ++) 
                     {
-                        CardBridge thisCardBridge = cardBridges[i];
-                        UpdateCompatibleUI(thisCardBridge, id);
+                        UpdateCompatibleUI(cardBridges[i], id);
                     }
                     OnInfoAreaTouch(id);
                     LaunchApp(preview2DDownloadableItem.GetPath(false), id);
@@ -1725,7 +1719,7 @@ public class LayoutManager : Singleton<LayoutManager>
 
         AudioManager.PlaySoundEffect(AudioManager.SoundEffectType.Click);
         ViewManager.ChangeToView(ViewManager.ViewType.Collection);
-        CollectionViewController.CurrentSubcategory = (CollectionViewController.SubCategory)index;
+        CollectionViewController.CurrentSubcategory = newSubCategory;
         ViewManager.Refresh(false);
     }
     public void OnMoreOptionsAreaTouch()
@@ -1880,8 +1874,7 @@ public class LayoutManager : Singleton<LayoutManager>
             if (!String.IsNullOrEmpty(savedId))
             {
 
-                String tempCopy = savedId;
-                OnInfoAreaTouch(tempCopy);
+                OnInfoAreaTouch(savedId);
             }
         }
 

@@ -312,7 +312,7 @@ public class VersionManager : Singleton<VersionManager>
             processInfo.Verb = "runas";
         }
 
-        Process process = Process.Start(processInfo);
+        Process.Start(processInfo);
         AudioManager.PlaySoundEffect(AudioManager.SoundEffectType.Launch);
     }
 
@@ -369,8 +369,7 @@ public class VersionManager : Singleton<VersionManager>
     //parse the exsited file path and get its version substring
     static string ParseVersionFromPath(string filePath)
     {
-        string flName = Path.GetFileNameWithoutExtension(filePath);
-        string result = flName;
+        string result = Path.GetFileNameWithoutExtension(filePath);
         for (int i = result.IndexOf('.'); i != -1 && i != 1 && i + 1 < result.Length; result = result.Substring(i - 1), i = result.IndexOf('.'))
         {
 
