@@ -680,7 +680,7 @@ public class LayoutManager : Singleton<LayoutManager>
             {
                 if (mainCanvasBridge.canvasScaler != null)
                 {
-                    mainCanvasBridge.canvasScaler.referenceResolution = new Vector2(800, 1280);
+                    mainCanvasBridge.canvasScaler.referenceResolution = new Vector2(DeviceManager.PRO_SCREEN_WIDTH, DeviceManager.PRO_SCREEN_HEIGHT);
                     mainCanvasBridge.canvasScaler.matchWidthOrHeight = 1.0f;
                 }
 

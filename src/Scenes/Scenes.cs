@@ -32,9 +32,9 @@ public static class Scenes
 
         MessageManager messageManager = new GameObject("MessageManager").AddComponent<MessageManager>();
         string[] messageNames = { "Side Message", "Simple Message", "Alert Message" };
-        messageManager.messagePrefab = new GameObject[3];
-        messageManager.messagePortraitPrefab = new GameObject[3];
-        for (int i = 0; i < 3; i++)
+        messageManager.messagePrefab = new GameObject[messageNames.Length];
+        messageManager.messagePortraitPrefab = new GameObject[messageNames.Length];
+        for (int i = 0; i < messageNames.Length; i++)
         {
             MessageManager.MessageType type = (MessageManager.MessageType)i;
             messageManager.messagePrefab[i] = Player.Prefab(messageNames[i], () => Prefabs.Message(type));
